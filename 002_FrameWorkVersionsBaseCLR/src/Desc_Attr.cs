@@ -16,5 +16,15 @@ namespace FrameWork.Versions.Base.CLR
         {
             Text = text;
         }
+
+        /// <summary>
+        /// The Text of the Desc_Attr on an enum member, or the member's name where it has none.
+        /// </summary>
+        public static string TextOf(Enum value)
+        {
+            var field = value.GetType().GetField(value.ToString());
+            var attr = field == null ? null : (Desc_Attr)GetCustomAttribute(field, typeof(Desc_Attr));
+            return attr == null ? value.ToString() : attr.Text;
+        }
     }
 }
