@@ -12,7 +12,7 @@ using Components.UI.Controls;
 using Components.UI.FileBrowsers;
 using Framework.UI;
 using Framework.UI.Localization;
-using Components.UI.FileBrowsers.FileBrowserHelper;
+using static Components.UI.FileBrowsers.FileBrowserHelper;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 

@@ -54,6 +54,17 @@ namespace Components.UI.Config
         }
 
         /// <summary>
+        /// The shortcut's folders, in the order they were set.
+        /// </summary>
+        public static List<string> GetDirectories(ShortcutType type)
+        {
+            lock (ms_directories)
+            {
+                return ms_directories.TryGetValue(type, out var list) ? list.Select(entry => entry.Value).ToList() : new List<string>();
+            }
+        }
+
+        /// <summary>
         /// Registers every &lt;directory shortcut="..." name="..." path="..."/&gt; below the
         /// &lt;directories&gt; elements of the XML that are for the module or for every module;
         /// environment variables in the path are expanded and unknown shortcuts passed over.
