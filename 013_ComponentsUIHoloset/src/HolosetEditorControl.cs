@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Components.UI.Config;
+using Framework.UI.Graphics;
 using Framework.UI.Localization;
 using Microsoft.Win32;
 
@@ -240,15 +241,7 @@ namespace Components.UI.Holoset
 
             protected override void OnRender(DrawingContext dc)
             {
-                double w = ActualWidth, h = ActualHeight;
-                var pen = new Pen(Brushes.Gray, 1);
-                if (ActionSafe) dc.DrawRectangle(null, pen, new Rect(w * 0.05, h * 0.05, w * 0.9, h * 0.9));
-                if (TitleSafe) dc.DrawRectangle(null, pen, new Rect(w * 0.1, h * 0.1, w * 0.8, h * 0.8));
-                if (CenterCross)
-                {
-                    dc.DrawLine(pen, new Point(w / 2 - 10, h / 2), new Point(w / 2 + 10, h / 2));
-                    dc.DrawLine(pen, new Point(w / 2, h / 2 - 10), new Point(w / 2, h / 2 + 10));
-                }
+                SafeAreaOverlays.Draw(dc, RenderSize, ActionSafe, TitleSafe, CenterCross);
             }
         }
     }

@@ -466,15 +466,7 @@ namespace Components.LiveSet.Preview.CLR
         protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
-            double w = ActualWidth, h = ActualHeight;
-            var pen = new Pen(Brushes.Gray, 1);
-            if (m_actionSafe) dc.DrawRectangle(null, pen, new Rect(w * 0.05, h * 0.05, w * 0.9, h * 0.9));
-            if (m_titleSafe) dc.DrawRectangle(null, pen, new Rect(w * 0.1, h * 0.1, w * 0.8, h * 0.8));
-            if (m_centerCross)
-            {
-                dc.DrawLine(pen, new Point(w / 2 - 10, h / 2), new Point(w / 2 + 10, h / 2));
-                dc.DrawLine(pen, new Point(w / 2, h / 2 - 10), new Point(w / 2, h / 2 + 10));
-            }
+            Framework.UI.Graphics.SafeAreaOverlays.Draw(dc, RenderSize, m_actionSafe, m_titleSafe, m_centerCross);
 
             VSEAngle angle = CurrentAngle();
             var lines = new List<string>
