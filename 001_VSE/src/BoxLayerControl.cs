@@ -550,6 +550,7 @@ namespace VSE
 					if (DefaultProxy == "###inputa###")
 					{
 						ComboSourceSelected.Header = Framework.UI.Localization.LocalizedString.GetStringResource("InputA");
+						MyLayer.ProxyName = "A_Graphic.png";
 						MyLayer.VideoInput = 0;
 						KeyableCheckBox.IsEnabled = true;
 						MyLayer.ReloadProxy();

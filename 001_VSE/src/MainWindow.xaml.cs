@@ -1689,6 +1689,62 @@ namespace VSE
 
 
 
+    /// <summary>
+    /// Loads the project in the background while the progress dialog shows.
+    /// </summary>
+    private void FileLoad(string path)
+    {
+      this.filetoload = path;
+      this.OpenProgress("Loading Project", "Please wait ...", true, false);
+
+      BeginLoadDelegate load = new BeginLoadDelegate(this.BeginLoad);
+      load.BeginInvoke(null, null);
+    }
+
+    /// <summary>
+    /// Saves the project, asking for a name when saveAs is set or the project has no project
+    /// file yet. False when the user cancels or the save fails.
+    /// </summary>
+    private bool FileSaveProject(bool saveAs)
+    {
+      string name = this.ProjectName;
+      if (saveAs || !File.Exists(name) || Path.GetExtension(name).ToLower() != ".lsproj")
+      {
+        if (!RequestFilename(LocalizedString.GetStringResource("SaveProject"), ref name)) { return false; }
+      }
+
+      Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+      this.OpenProgress("Saving Project", "Please wait ...", false, false);
+
+      bool saved = MainPreview.SaveProjectAs(name, true, true);
+      this.CloseProgressThread();
+      Mouse.OverrideCursor = null;
+
+      if (saved == false)
+      {
+        OKDialog oKDialog1 = new OKDialog();
+        oKDialog1.Owner = (Window)this;
+        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
+        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("FailedToSaveProperlyPeriod");
+        ((Window)oKDialog1).ShowDialog();
+        return false;
+      }
+
+      SetProjectName(name);
+      ProjectChanged = false;
+      return true;
+    }
+
+    private void OnContentFileSaveAs(object sender, RoutedEventArgs e)
+    {
+      string name = this.ProjectName;
+      if (RequestFilename(LocalizedString.GetStringResource("SaveProject"), ref name))
+      {
+        SetProjectName(name);
+        OnContentFileSave(sender, e);
+      }
+    }
+
     private bool RequestFilename(string DialogTitle, ref string name)
     {
       System.Windows.Forms.SaveFileDialog fdlg = new System.Windows.Forms.SaveFileDialog();
