@@ -1,12 +1,16 @@
 
 ; The body of the installer script; the Installer writes its #define lines above it.
+; The id holds one "{", which Inno reads as a constant's start: doubled here.
+#define ZennoNiaAppId "{" + ZennoNiaAppId_raw
+
 [Setup]
-AppId={{#ZennoNiaAppId_raw}
+AppId={#ZennoNiaAppId}
 AppName={#ZennoNiaAppName}
 AppVerName={#ZennoNiaMyAppVerName}
 AppPublisher={#ZennoNiaAppPublisher}
 AppPublisherURL={#ZennoNiaAppURL}
-DefaultDirName={commonappdata}\ZennoNia\{#ZennoNiaTCDir}
+AppSupportURL={#ZennoNiaAppURL}
+DefaultDirName={commonappdata}\{#ZennoNiaAppPublisher}\{#ZennoNiaAppName}
 DisableDirPage=yes
 DisableProgramGroupPage=yes
 OutputDir={#ZennoNiaOutputDir}
@@ -27,4 +31,4 @@ WizardImageFile=InstallerBackground.bmp
 #endif
 
 [Files]
-Source: "Effect\*"; DestDir: "{commonappdata}\ZennoNia\{#ZennoNiaTCDir}"; Flags: ignoreversion recursesubdirs createallsubdirs
+Source: "Effect\*"; DestDir: "{commonappdata}\ZennoNia\TriCaster\{#ZennoNiaTCDir}"; Flags: ignoreversion recursesubdirs createallsubdirs

@@ -1534,14 +1534,14 @@ namespace VSE
           {
             var o_controlOuterName = o as LayerGroupControl;
 
-            if (o_controlOuterName != null && o_controlOuterName.MyLayer.DisplayName == prevname)
+            if (o_controlOuterName != null && o_controlOuterName.MyLayer.Name == prevname)
             {
               o_controlOuterName.Enabled = false;
               o_controlOuterName.MyLayer.UserVisible = false;
               MainPreview.ToggleGroup(o_controlOuterName.MyLayer, o_controlOuterName.Enabled);
             }
 
-            else if (o_controlOuterName != null && o_controlOuterName.MyLayer.DisplayName == layername)
+            else if (o_controlOuterName != null && o_controlOuterName.MyLayer.Name == layername)
             {
               o_controlOuterName.Enabled = true;
               o_controlOuterName.MyLayer.UserVisible = true;

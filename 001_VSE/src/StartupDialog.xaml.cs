@@ -330,7 +330,7 @@ namespace VSE
                         if (System.IO.Path.GetExtension(files[0]).ToLower().Contains("psd"))
                         {
                             IsPanorama = false;
-                            LastPanoDir = System.IO.Path.GetDirectoryName(files[0]);
+                            LastPSDdir = System.IO.Path.GetDirectoryName(files[0]);
                         }
                         else
                         {
@@ -372,7 +372,7 @@ namespace VSE
                if (System.IO.Path.GetExtension(files[0]).ToLower().Contains("psd"))
                {
                    IsPanorama = false;
-                   LastPanoDir = System.IO.Path.GetDirectoryName(files[0]);
+                   LastPSDdir = System.IO.Path.GetDirectoryName(files[0]);
                }
                else
                {

@@ -232,7 +232,7 @@ namespace Components.LiveSet.Preview.CLR
     {
         public bool Complete { get; set; }
 
-        /// <summary>Percent done, or -1 when Message tells the step.</summary>
+        /// <summary>Percent done, a whole number, or -1 when Message tells the step.</summary>
         public double Progress { get; set; }
 
         public string Message { get; set; }

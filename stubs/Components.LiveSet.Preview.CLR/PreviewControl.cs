@@ -117,7 +117,7 @@ namespace Components.LiveSet.Preview.CLR
             {
                 m_angles.Add(angles[i]);
                 thumbs.Add(BlankThumb());
-                LoadProgressCallback?.Invoke(this, new ProgressArgs { Progress = (i + 1) * 100.0 / angles.Count });
+                LoadProgressCallback?.Invoke(this, new ProgressArgs { Progress = (i + 1) * 100 / angles.Count });
             }
             AngleThumbs = thumbs.Count > 0 ? thumbs : new List<ImageSource> { BlankThumb() };
             LoadProgressCallback?.Invoke(this, new ProgressArgs { Complete = true, Progress = 100 });
