@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Components.UI.Config;
 using Xunit;
@@ -34,14 +35,36 @@ namespace VSE.Tests
                       <directory shortcut='NoSuchShortcut' name='x' path='D:\x'/>
                     </directories>
                     <directories module='Other'>
-                      <directory shortcut='Graphics' name='Graphics' path='D:\Graphics'/>
+                      <directory shortcut='VSE_FLARES' name='Flares' path='D:\Flares'/>
                     </directories>
                   </product></products>");
 
             new ConfigParser("VSE2").Parse(config);
 
             Assert.Equal(@"D:\LiveSets", DirectoryProperties.GetFirstDirectory(DirectoryProperties.ShortcutType.LIVESETS));
-            Assert.Equal(string.Empty, DirectoryProperties.GetFirstDirectory(DirectoryProperties.ShortcutType.Graphics));
+            Assert.Equal(string.Empty, DirectoryProperties.GetFirstDirectory(DirectoryProperties.ShortcutType.VSE_FLARES));
+        }
+
+        [Fact]
+        public void TheProgramsDefaultConfigurationGivesTheExportFolder()
+        {
+            // As MainWindow.ParseCmdArgs does with the embedded script when no product XML is given.
+            string config = File.ReadAllText(Path.Combine(Repo.Root, "001_VSE", "Resources", "main_script_debug.xml"));
+            config = config.Replace("%TCHD%", @"C:\Program Files\VSE");
+
+            new ConfigParser("VSE2").Parse(XElement.Parse(config));
+
+            Assert.Equal(@"C:\Program Files\VSE\Content\LiveSets", DirectoryProperties.GetFirstDirectory(DirectoryProperties.ShortcutType.LIVESETS));
+        }
+
+        [Fact]
+        public void AFolderSetAgainUnderItsNameReplacesItAndANewNameComesAfter()
+        {
+            DirectoryProperties.SetProperties(DirectoryProperties.ShortcutType.LAST_USED_PROJECT, @"D:\Old", "Projects");
+            DirectoryProperties.SetProperties(DirectoryProperties.ShortcutType.LAST_USED_PROJECT, @"D:\Projects", "Projects");
+            DirectoryProperties.SetProperties(DirectoryProperties.ShortcutType.LAST_USED_PROJECT, @"D:\More", "More");
+
+            Assert.Equal(new[] { @"D:\Projects", @"D:\More" }, DirectoryProperties.GetDirectories(DirectoryProperties.ShortcutType.LAST_USED_PROJECT).ToArray()[^2..]);
         }
     }
 }
