@@ -53,8 +53,11 @@ namespace Components.UI.Holoset
 
             foreach (MenuItem overlay in new[] { m_actionSafe, m_titleSafe, m_centerCross })
             {
-                overlay.Click += (s, e) => ParentApp.SetOverlays(m_actionSafe.IsChecked, m_titleSafe.IsChecked, m_centerCross.IsChecked);
-                overlay.Click += (s, e) => SetOverlays(m_actionSafe.IsChecked, m_titleSafe.IsChecked, m_centerCross.IsChecked);
+                overlay.Click += (s, e) =>
+                {
+                    SetOverlays(m_actionSafe.IsChecked, m_titleSafe.IsChecked, m_centerCross.IsChecked);
+                    ParentApp.SetOverlays(m_actionSafe.IsChecked, m_titleSafe.IsChecked, m_centerCross.IsChecked);
+                };
             }
             var view = Menu("View", m_actionSafe, m_titleSafe, m_centerCross);
             var help = Menu("Help",

@@ -112,7 +112,7 @@ namespace Components.LiveSet.Preview.CLR
             m_projectPath = path;
             m_current = 0;
             var thumbs = new List<ImageSource>();
-            ApplyLimits(angles);
+            ApplyLimits(angles, layers);
             for (int i = 0; i < angles.Count; i++)
             {
                 m_angles.Add(angles[i]);
@@ -204,13 +204,13 @@ namespace Components.LiveSet.Preview.CLR
         /// <summary>
         /// Keeps the angles within the keyframe limit, and the layers within the video inputs there are.
         /// </summary>
-        private void ApplyLimits(List<VSEAngle> angles)
+        private void ApplyLimits(List<VSEAngle> angles, LayerGroup layers)
         {
             foreach (VSEAngle angle in angles.Where(a => a.CameraKeyframes.Count > m_maxKeyframes))
             {
                 angle.CameraKeyframes.RemoveRange(m_maxKeyframes, angle.CameraKeyframes.Count - m_maxKeyframes);
             }
-            foreach (Layer layer in AllLayers(m_layers))
+            foreach (Layer layer in AllLayers(layers))
             {
                 if (layer is BoxLayer box && box.VideoInput >= m_maxSources) box.VideoInput = m_maxSources - 1;
                 if (layer is MappingLayerGroup mapping && mapping.VideoInput >= m_maxSources) mapping.VideoInput = m_maxSources - 1;
