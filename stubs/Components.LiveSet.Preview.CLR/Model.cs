@@ -100,10 +100,10 @@ namespace Components.LiveSet.Preview.CLR
         public double CropLeft { get => Get(0.0); set => Set(value); }
         public double CropRight { get => Get(0.0); set => Set(value); }
         public double CropBottom { get => Get(0.0); set => Set(value); }
-        public double Contrast { get => Get(0.0); set => Set(value); }
+        public double Contrast { get => Get(1.0); set => Set(value); }
         public double Hue { get => Get(0.0); set => Set(value); }
         public double Brightness { get => Get(0.0); set => Set(value); }
-        public double Saturation { get => Get(0.0); set => Set(value); }
+        public double Saturation { get => Get(1.0); set => Set(value); }
         public bool LockAspect { get => Get(true); set => Set(value); }
         public bool Keyable { get => Get(false); set => Set(value); }
         public int VideoInput { get => Get(0); set => Set(value); }
@@ -133,10 +133,10 @@ namespace Components.LiveSet.Preview.CLR
         public double Alpha { get => Get(1.0); set => Set(value); }
         public double ShadowOpacity { get => Get(0.5); set => Set(value); }
         public bool ShadowEnabled { get => Get(false); set => Set(value); }
-        public double Contrast { get => Get(0.0); set => Set(value); }
+        public double Contrast { get => Get(1.0); set => Set(value); }
         public double Hue { get => Get(0.0); set => Set(value); }
-        public double Brightness { get => Get(0.0); set => Set(value); }
-        public double Saturation { get => Get(0.0); set => Set(value); }
+        public double Brightness { get => Get(1.0); set => Set(value); }
+        public double Saturation { get => Get(1.0); set => Set(value); }
         public bool LockAspect { get => Get(true); set => Set(value); }
         public bool Keyable { get => Get(false); set => Set(value); }
         public bool KeyOptional { get => Get(true); set => Set(value); }

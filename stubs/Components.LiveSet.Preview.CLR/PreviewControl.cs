@@ -30,6 +30,7 @@ namespace Components.LiveSet.Preview.CLR
         private int m_maxKeyframes = 9;
         private int m_maxSources = 4;
 
+        private double m_zoom;
         private double m_fromZoom, m_fromX, m_fromY, m_toZoom, m_toX, m_toY;
         private bool m_animating;
         private Point? m_drag;
@@ -44,7 +45,6 @@ namespace Components.LiveSet.Preview.CLR
         public PreviewControl()
         {
             AngleThumbs = new List<ImageSource> { BlankThumb() };
-            Background = Brushes.Black;
             ClipToBounds = true;
         }
 
@@ -56,8 +56,15 @@ namespace Components.LiveSet.Preview.CLR
             set { FlareFile.FlaresDirectory = value ?? string.Empty; }
         }
 
-        /// <summary>The camera's zoom, 0 for the whole set to 1 for the closest.</summary>
-        public double ZoomLevel { get; set; }
+        /// <summary>
+        /// The camera's zoom, 0 for the whole set to 1 for the closest; a zoom the program sets is
+        /// reported as PreviewZoomChanged, as one from the wheel is.
+        /// </summary>
+        public double ZoomLevel
+        {
+            get { return m_zoom; }
+            set { m_zoom = value; ViewChanged(); }
+        }
 
         public double PosX { get; private set; }
 
@@ -171,9 +178,17 @@ namespace Components.LiveSet.Preview.CLR
             return Angle(m_current);
         }
 
+        /// <summary>Makes that angle the current one, with the camera at its first preset.</summary>
         public void SelectAngle(int index)
         {
             m_current = index;
+            PositionKey key = CurrentAngle()?.CameraKeyframes.FirstOrDefault();
+            if (key != null)
+            {
+                m_zoom = key.UseDefaultZoom ? key.DefaultZoomLevel : key.ZoomLevel;
+                PosX = key.UseDefaultZoom ? key.DefaultZoomX : key.ZoomX;
+                PosY = key.UseDefaultZoom ? key.DefaultZoomY : key.ZoomY;
+            }
             RequestRefresh();
         }
 
@@ -338,7 +353,7 @@ namespace Components.LiveSet.Preview.CLR
         {
             if (!m_animating) return;
             t = Math.Max(0.0, Math.Min(1.0, t));
-            ZoomLevel = m_fromZoom + (m_toZoom - m_fromZoom) * t;
+            m_zoom = m_fromZoom + (m_toZoom - m_fromZoom) * t;
             PosX = m_fromX + (m_toX - m_fromX) * t;
             PosY = m_fromY + (m_toY - m_fromY) * t;
             if (t >= 1.0) SetAnimating(false);
@@ -353,7 +368,7 @@ namespace Components.LiveSet.Preview.CLR
         public void CutToZoom(float scale, float x, float y)
         {
             SetAnimating(false);
-            ZoomLevel = scale;
+            m_zoom = scale;
             PosX = x;
             PosY = y;
             RequestRefresh();
@@ -400,7 +415,6 @@ namespace Components.LiveSet.Preview.CLR
         {
             base.OnMouseWheel(e);
             ZoomLevel = Math.Max(0.0, Math.Min(1.0, ZoomLevel + e.Delta / 2000.0));
-            ViewChanged();
         }
 
         private void ViewChanged()
@@ -466,6 +480,7 @@ namespace Components.LiveSet.Preview.CLR
         protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
+            dc.DrawRectangle(Brushes.Black, null, new Rect(RenderSize));
             Framework.UI.Graphics.SafeAreaOverlays.Draw(dc, RenderSize, m_actionSafe, m_titleSafe, m_centerCross);
 
             VSEAngle angle = CurrentAngle();
