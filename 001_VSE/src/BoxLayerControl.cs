@@ -204,6 +204,12 @@ namespace VSE
 				KeyableCheckBox.Checked += KeyableChanged;
 				KeyableCheckBox.Unchecked += KeyableChanged;
 
+				// layer name header:
+
+				Binding nameBinding = new Binding("DisplayName");
+				nameBinding.Source = targetlayer;
+				NameHeader.SetBinding(ContentControl.ContentProperty, nameBinding);
+
 				defKeyable = MyLayer.Keyable;
 
 				defPosX = MyLayer.PositionX * 100f;

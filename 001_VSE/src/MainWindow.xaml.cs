@@ -1447,6 +1447,18 @@ namespace VSE
             lyr.SourceUpdated += LayerChanged;
           }
 
+          else if (group.Layers[inum].GetType() == typeof(ShadowLayer))
+          {
+            ShadowLayerControl lyr = new ShadowLayerControl();
+            lyr.SetLayer(group.Layers[inum], HideGroupEvent);
+            lyr.Indent = indent;
+            parent.Children.Add(lyr);
+            if ((myparent != null) && (((Layer)group.Layers[inum]).UserVisible == true))
+            {
+              myparent.haschildren(true);
+            }
+          }
+
           else if (group.Layers[inum].GetType() == typeof(LayerGroup))
           {
             LayerGroupControl lyr = new LayerGroupControl();

@@ -21,8 +21,9 @@ namespace Components.UI.LiveSetControls
 
     /// <summary>
     /// The camera preset picker: a button showing the current preset that opens the list of
-    /// presets, each with the angle's thumbnail. Picking one raises SelectionChanged; a preset
-    /// copied from one slot and pasted onto another raises ItemPasted.
+    /// presets, each with the angle's thumbnail. Picking one shows its title in the button and
+    /// raises SelectionChanged; a preset copied from one slot and pasted onto another raises
+    /// ItemPasted.
     /// </summary>
     public class Onyx_LiveSetCombo : UserControl
     {
@@ -56,6 +57,7 @@ namespace Components.UI.LiveSetControls
             {
                 if (ItemsControl.ContainerFromElement(LiveSetsList, (DependencyObject)e.OriginalSource) == null) return;
                 m_popup.IsOpen = false;
+                if (LiveSetsList.SelectedItem != null) Preset.Title = LiveSetsList.SelectedItem.Title;
                 SelectionChanged?.Invoke(this, EventArgs.Empty);
             };
 
