@@ -108,7 +108,7 @@ namespace VSE
     {
       // 0x002e is CSIDL_COMMON_DOCUMENTS, the shared documents folder.
       int nFolder = 0x002e;
-      StringBuilder pszPath = new StringBuilder();
+      StringBuilder pszPath = new StringBuilder(260);
 
       SHGetFolderPath(IntPtr.Zero, nFolder, IntPtr.Zero, 0, pszPath);
 
@@ -1702,10 +1702,20 @@ namespace VSE
 
 
     /// <summary>
-    /// Loads the project in the background while the progress dialog shows.
+    /// Loads the project in the background while the progress dialog shows, in the LiveSet
+    /// editor; a holoset (.hsproj) opens in the holoset editor.
     /// </summary>
     private void FileLoad(string path)
     {
+      if (Path.GetExtension(path).ToLower() == ".hsproj")
+      {
+        ShowHoloset(true);
+        AddMRUproject(path);
+        HolosetEditor.Open(path);
+        return;
+      }
+
+      ShowHoloset(false);
       this.filetoload = path;
       this.OpenProgress("Loading Project", "Please wait ...", true, false);
 
@@ -1714,13 +1724,13 @@ namespace VSE
     }
 
     /// <summary>
-    /// Saves the project, asking for a name when saveAs is set or the project has no project
-    /// file yet. False when the user cancels or the save fails.
+    /// Saves the project, asking for a name when saveAs is set, the project has no project file
+    /// yet or it is a template. False when the user cancels or the save fails.
     /// </summary>
     private bool FileSaveProject(bool saveAs)
     {
       string name = this.ProjectName;
-      if (saveAs || !File.Exists(name) || Path.GetExtension(name).ToLower() != ".lsproj")
+      if (saveAs || !File.Exists(name) || Path.GetExtension(name).ToLower() != ".lsproj" || Path.GetFullPath(name).ToLower().StartsWith(m_templatesDir))
       {
         if (!RequestFilename(LocalizedString.GetStringResource("SaveProject"), ref name)) { return false; }
       }

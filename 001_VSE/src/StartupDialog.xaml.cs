@@ -609,12 +609,92 @@ namespace VSE
 
         }
 
+        /// <summary>
+        /// Deletes the project the context menu was opened on and the thumbnail beside it, and
+        /// takes its item out of the list. The "From Photoshop..." and "From Panorama..." entries
+        /// are not files and stay; so does a project that cannot be deleted.
+        /// </summary>
         private void DeleteFiles(object sender, RoutedEventArgs e)
         {
+            ListBoxItem item = ((sender as MenuItem).Parent as ContextMenu).PlacementTarget as ListBoxItem;
+            WriteableBitmapUriSource source = item.DataContext as WriteableBitmapUriSource;
+            string path = source.uri.LocalPath;
+            if (!File.Exists(path)) return;
+
+            try
+            {
+                File.Delete(path);
+            }
+            catch
+            {
+                return;
+            }
+            try
+            {
+                File.Delete(Path.ChangeExtension(path, ".png"));
+            }
+            catch
+            {
+            }
+
+            ListBox list = ItemsControl.ItemsControlFromItemContainer(item) as ListBox;
+            (list.ItemsSource as List<WriteableBitmapUriSource>).Remove(source);
+            list.Items.Refresh();
         }
 
+        /// <summary>
+        /// Asks for a new name over the item the context menu was opened on, and renames its
+        /// project and the thumbnail beside it within their folder. Escape or an empty name keeps
+        /// the old one, as does a project that cannot be renamed.
+        /// </summary>
         private void RenameFile(object sender, RoutedEventArgs e)
         {
+            ListBoxItem item = ((sender as MenuItem).Parent as ContextMenu).PlacementTarget as ListBoxItem;
+            WriteableBitmapUriSource source = item.DataContext as WriteableBitmapUriSource;
+            string path = source.uri.LocalPath;
+            if (!File.Exists(path)) return;
+
+            var tbpp = new TextBoxPopup();
+            tbpp.txtbx.Text = Path.GetFileNameWithoutExtension(path);
+            var popup = new System.Windows.Controls.Primitives.Popup { PlacementTarget = item, Child = tbpp, Placement = System.Windows.Controls.Primitives.PlacementMode.Center, StaysOpen = false };
+            tbpp.Tag = popup;
+            popup.IsOpen = true;
+
+            popup.Closed += (zender, ee) =>
+            {
+                if (Keyboard.IsKeyDown(Key.Escape) || string.IsNullOrEmpty(tbpp.txtbx.Text)) return;
+
+                string newpath = Path.Combine(Path.GetDirectoryName(path), tbpp.txtbx.Text + Path.GetExtension(path));
+                try
+                {
+                    File.Move(path, newpath);
+                }
+                catch
+                {
+                    return;
+                }
+                try
+                {
+                    File.Move(Path.ChangeExtension(path, ".png"), Path.ChangeExtension(newpath, ".png"));
+                }
+                catch
+                {
+                }
+
+                // The item is unselected so that picking it now opens the project under its new name.
+                item.IsSelected = false;
+                source.uri = new System.Uri(newpath);
+            };
+        }
+
+        /// <summary>
+        /// Closes the dialog, then the program, as File > Exit does.
+        /// </summary>
+        private void QuitButton_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow main = (MainWindow)Owner;
+            Close();
+            main.OnCloseClick(sender, e);
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
