@@ -1703,11 +1703,11 @@ namespace VSE
 
     /// <summary>
     /// Loads the project in the background while the progress dialog shows, in the LiveSet
-    /// editor; a holoset (.hsproj) opens in the holoset editor.
+    /// editor; a holoset (.hsproj) opens in the holoset editor where the product has holosets.
     /// </summary>
     private void FileLoad(string path)
     {
-      if (Path.GetExtension(path).ToLower() == ".hsproj")
+      if (supportsHolosets && Path.GetExtension(path).ToLower() == ".hsproj")
       {
         ShowHoloset(true);
         AddMRUproject(path);
