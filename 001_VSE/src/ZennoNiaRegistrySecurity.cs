@@ -1,4 +1,5 @@
 using System.Security.AccessControl;
+using System.Security.Principal;
 
 namespace VSE
 {
@@ -11,9 +12,11 @@ namespace VSE
             if (m_RegistrySecurity == null)
             {
                 m_RegistrySecurity = new RegistrySecurity();
-                // All interactive users
-                RegistryAccessRule regRule = new RegistryAccessRule("Everyone",
-                    RegistryRights.FullControl, InheritanceFlags.ContainerInherit,
+                // All interactive users may read and write values and subkeys, but not delete
+                // the key, change its permissions or take ownership. The group is named by its
+                // SID, so it maps whatever the system's display language.
+                RegistryAccessRule regRule = new RegistryAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
+                    RegistryRights.ReadKey | RegistryRights.WriteKey, InheritanceFlags.ContainerInherit,
                     PropagationFlags.None, AccessControlType.Allow);
                 m_RegistrySecurity.AddAccessRule(regRule);
             }
