@@ -226,16 +226,19 @@ namespace VSE
             { 
                 if (control.RootExpand)
                 {
-                    // Height is pinned to 0 before Visibility goes to Visible, so the panel opens
-                    // from a closed state instead of flashing at full size for one frame.
-                    control.AllChildren.Height = 0;
+                    // The panel is measured at Auto height first, because its ActualHeight is 0
+                    // while it is collapsed. Height is then pinned to 0 before the next render, so
+                    // the panel opens from a closed state instead of flashing at full size for one
+                    // frame.
+                    control.AllChildren.Height = double.NaN;
                     control.AllChildren.Visibility = Visibility.Visible;
-                    // To reads ActualHeight while the panel is still collapsed, so it may be stale
-                    // or 0. FillBehavior.Stop drops the animated value when the animation ends,
-                    // and CollapseComplete then sets the final height.
+                    control.AllChildren.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    control.AllChildren.Height = 0;
+                    // FillBehavior.Stop drops the animated value when the animation ends, and
+                    // CollapseComplete then sets the final height.
                     DoubleAnimation da = new DoubleAnimation()
                     {
-                        To = (double)control.AllChildren.ActualHeight,
+                        To = control.AllChildren.DesiredSize.Height,
                         Duration = new Duration(new TimeSpan(0, 0, 0, 0, 150)),
                         FillBehavior = FillBehavior.Stop
                     };
@@ -283,7 +286,11 @@ namespace VSE
             LayerGroupControl control = sender as LayerGroupControl;
             if(control != null)
             { 
-                if (control.RootExpand)
+                // An animation can neither start from nor run to the Auto (NaN) height that a
+                // finished expand leaves, so the rendered height is pinned first.
+                if (double.IsNaN(control.AllChildren.Height))
+                    control.AllChildren.Height = control.AllChildren.ActualHeight;
+                if (control.RootVisibility)
                 {
                     control.AllChildren.Visibility = Visibility.Visible;
                     DoubleAnimation da = new DoubleAnimation()
