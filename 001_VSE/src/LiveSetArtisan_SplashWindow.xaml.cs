@@ -5,6 +5,7 @@ namespace VSE
     using System.Windows;
     using System.Windows.Input;
     using System.Windows.Interop;
+    using System.Windows.Media;
     using System.Windows.Media.Imaging;
     using Forms = System.Windows.Forms;
 
@@ -118,12 +119,16 @@ namespace VSE
 
         public static void EnableSplashScreen(TricasterSplashWindow splash, Forms.Screen screen)
         {
-            // The window covers the whole screen passed in, using the Forms.Screen pixel bounds.
-            // These are given to WPF as size and position values.
-            splash.Width = screen.Bounds.Width;
-            splash.Height = screen.Bounds.Height;
-            splash.Left = screen.Bounds.Left;
-            splash.Top = screen.Bounds.Top;
+            // The window covers the whole screen passed in. The Forms.Screen bounds are device
+            // pixels, so they are turned into WPF's device-independent units at the window's
+            // scaling first.
+            Matrix fromDevice = HwndSource.FromHwnd(new WindowInteropHelper(splash).EnsureHandle()).CompositionTarget.TransformFromDevice;
+            Point topLeft = fromDevice.Transform(new Point(screen.Bounds.Left, screen.Bounds.Top));
+            Point size = fromDevice.Transform(new Point(screen.Bounds.Width, screen.Bounds.Height));
+            splash.Width = size.X;
+            splash.Height = size.Y;
+            splash.Left = topLeft.X;
+            splash.Top = topLeft.Y;
 
             splash.WindowState = WindowState.Normal;
             splash.WindowStyle = WindowStyle.None;
