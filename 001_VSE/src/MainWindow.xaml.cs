@@ -567,9 +567,9 @@ namespace VSE
 
     public override void BeginInit()
     {
-      // TimeSpan counts in 100 ns ticks, so 30000 ticks is a 3 ms tick interval. barstep is
-      // derived separately as 1/(Speed*30).
-      updateTimer.Interval = new TimeSpan(30000);
+      // TimeSpan counts in 100 ns ticks, so 333333 ticks is a 1/30 s tick interval, the 30 ticks
+      // a second that barstep, 1/(Speed*30), is derived for.
+      updateTimer.Interval = new TimeSpan(333333);
       updateTimer.Tick += new EventHandler(updateTimer_Tick);
       updateTimer.Start();
 
@@ -684,12 +684,12 @@ namespace VSE
           {
             // A flag counts only when its "enabled" attribute is exactly "true". Any other value
             // keeps the reduced limits.
-            if (versionCheck.Descendants("liveset_3d").Count() > 0 && versionCheck.Descendants("liveset_3d").First().HasAttributes && versionCheck.Descendants("liveset_3d").First().Attribute("enabled").Value == "true")
+            if (versionCheck.Descendants("liveset_3d").Count() > 0 && versionCheck.Descendants("liveset_3d").First().HasAttributes && (string)versionCheck.Descendants("liveset_3d").First().Attribute("enabled") == "true")
             {
               this.maxVideoSources = 4;
               this.maxKeyFrames = 9;
             }
-            if (versionCheck.Descendants("holoset").Count() > 0 && versionCheck.Descendants("holoset").First().HasAttributes && versionCheck.Descendants("holoset").First().Attribute("enabled").Value == "true")
+            if (versionCheck.Descendants("holoset").Count() > 0 && versionCheck.Descendants("holoset").First().HasAttributes && (string)versionCheck.Descendants("holoset").First().Attribute("enabled") == "true")
             {
               supportsHolosets = true;
             }
@@ -712,6 +712,10 @@ namespace VSE
               if (m_ProdName.ToLower() == "vectar" || m_ProdName.ToLower() == "verdi")
               {
                 m_contentDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"Selroto\ASC Samples");
+                m_templatesDir = Path.Combine(m_contentDir, "Templates\\").ToLower();
+                m_flaresDir = Path.Combine(m_contentDir, "Lens Flares\\").ToLower();
+                m_stillsDir = Path.Combine(m_contentDir, "Stills\\").ToLower();
+                m_psdDir = Path.Combine(m_contentDir, "Example PSDs\\").ToLower();
                 this.ZennoNia_Logo.Visibility = System.Windows.Visibility.Collapsed;
                 this.AboutMenu.Header = LocalizedString.GetStringResource("AboutSelrotoVirtualSetEditor");
                 this.VizLogo.Visibility = System.Windows.Visibility.Visible;
@@ -1146,7 +1150,7 @@ namespace VSE
 
     private bool CheckForSave()
     {
-      // Blocks until the export flag clears before asking about saving, so a save does not overlap
+      // Waits until the export flag clears before asking about saving, so a save does not overlap
       // a running export.
       if (this.exportinprogress == true)
       {
@@ -1155,6 +1159,9 @@ namespace VSE
         while (this.exportinprogress == true)
         {
           Thread.Sleep(250);
+          // The export's completion callbacks are queued to this dispatcher, and they clear the
+          // flag, so they are let run.
+          this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
         }
 
         this.CloseProgressThread();
@@ -1936,6 +1943,8 @@ namespace VSE
           if (e.Canceled)
           {
             exportinprogress = false;
+            this.MakeInstaller = false;
+            this.CloseProgressThread();
             MainPreview.FreeCompilers();
             RoutedEventArgs ee = new RoutedEventArgs();
             // On cancel or failure, the angle that was selected before the export began is
@@ -1947,6 +1956,8 @@ namespace VSE
           if (e.Failed)
           {
             exportinprogress = false;
+            this.MakeInstaller = false;
+            this.CloseProgressThread();
             MainPreview.FreeCompilers();
             MainPreview.RequestRefresh();
             Mouse.OverrideCursor = null;
@@ -2308,6 +2319,9 @@ namespace VSE
         while (this.exportinprogress == true)
         {
           Thread.Sleep(250);
+          // The export's completion callbacks are queued to this dispatcher, and they clear the
+          // flag, so they are let run.
+          this.Dispatcher.Invoke(DispatcherPriority.Background, new Action(() => { }));
         }
 
         this.CloseProgressThread();
@@ -2675,7 +2689,7 @@ namespace VSE
     {
       if (m_BrowserPopup != null)
       {
-        if (this.m_BrowserPopup.IsActive == true)
+        if (this.m_BrowserPopup.IsVisible == true)
         {
           m_BrowserPopup.Close();
         }
