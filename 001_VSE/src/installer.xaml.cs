@@ -63,7 +63,7 @@ namespace VSE
 
             // The symbol is inserted by way of the clipboard, so it replaces whatever the user had
             // copied.
-            Clipboard.SetDataObject("(C)");
+            Clipboard.SetDataObject("©");
             control.Paste();
 
             e.Handled = true;
@@ -262,9 +262,9 @@ namespace VSE
         {
             InitializeComponent();
 
-            // The title bar and the header border both start DragMove on a mouse press. DragMove
-            // is valid only while the left button is down.
-            TitleBar.MouseDown += delegate { DragMove(); };
+            // The title bar and the header border both start DragMove on a left-button press.
+            // DragMove is valid only while the left button is down.
+            TitleBar.MouseLeftButtonDown += delegate { DragMove(); };
 
             // Read the installer template from embedded resource
             try
@@ -272,18 +272,19 @@ namespace VSE
                 // The installer template is an embedded resource. If it is missing, the stream is
                 // null and the StreamReader constructor throws, which lands in the catch and
                 // closes the window.
-                StreamReader InstallerTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(@"VSE.Resources.InstallerTemplate.iss"));
-
-                // An empty template leaves InstallerTemplate as string.Empty. Create then writes a
-                // script made only of the defines.
-                if (InstallerTemplateReader.Peek() != -1)
-                    InstallerTemplate = InstallerTemplateReader.ReadToEnd();
+                using (StreamReader InstallerTemplateReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(@"VSE.Resources.InstallerTemplate.iss")))
+                {
+                    // An empty template leaves InstallerTemplate as string.Empty. Create then
+                    // writes a script made only of the defines.
+                    if (InstallerTemplateReader.Peek() != -1)
+                        InstallerTemplate = InstallerTemplateReader.ReadToEnd();
+                }
             }
             catch
             {
-                // Close is called from inside the constructor, before the window has ever been
-                // shown.
-                this.Close();
+                // A window cannot be closed before it is shown, so it closes as soon as the
+                // caller's ShowDialog has loaded it, with no DialogResult.
+                this.Loaded += delegate { this.Close(); };
             }
 
             #region MRU
@@ -1017,34 +1018,35 @@ namespace VSE
                 // The script is written into the same temp folder as the copied license, readme,
                 // icon and background, so the define values here are bare file names relative to
                 // that folder.
-                StreamWriter InstallerScriptFile = File.CreateText(tempdir + @"\InstallScript.iss");
+                using (StreamWriter InstallerScriptFile = File.CreateText(tempdir + @"\InstallScript.iss"))
+                {
+                    // Values go between double quotes with no escaping, so a name or URL that contains
+                    // a quote ends the string early in the generated script.
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaAppName """ + InstallerEffectName + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaMyAppVerName """ + InstallerEffectName + @"""");
+                    // The app id is a fresh GUID in braces on every run, so two installers built from
+                    // identical settings never share an id.
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaAppId_raw """ + "{" + Guid.NewGuid().ToString() + "}" + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaAppPublisher """ + InstallerCompanyName + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaAppURL """ + InstallerURL + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaOutputDir """ + outputdirectory + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaOutputName """ + outputname + @"""");
+                    InstallerScriptFile.WriteLine(@"#define ZennoNiaTCDir """ + EFFECTLOCATION + @"""");
+                    if (!InstallerDefaultBackground)
+                        InstallerScriptFile.WriteLine(@"#define UseCustomBackground 1");
+                    if (!InstallerDefaultEULA)
+                        InstallerScriptFile.WriteLine(@"#define ZennoNiaLicense """ + safeeulaname + @"""");
+                    if (!InstallerDefaultReadMe)
+                        InstallerScriptFile.WriteLine(@"#define ZennoNiaReadme """ + safereadmename + @"""");
+                    if (!InstallerDefaultIcon)
+                        InstallerScriptFile.WriteLine(@"#define ZennoNiaIcon ""InstallIcon.ico""");
 
-                // Values go between double quotes with no escaping, so a name or URL that contains
-                // a quote ends the string early in the generated script.
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaAppName """ + InstallerEffectName + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaMyAppVerName """ + InstallerEffectName + @"""");
-                // The app id is a fresh GUID in braces on every run, so two installers built from
-                // identical settings never share an id.
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaAppId_raw """ + "{" + Guid.NewGuid().ToString() + "}" + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaAppPublisher """ + InstallerCompanyName + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaAppURL """ + InstallerURL + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaOutputDir """ + outputdirectory + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaOutputName """ + outputname + @"""");
-                InstallerScriptFile.WriteLine(@"#define ZennoNiaTCDir """ + EFFECTLOCATION + @"""");
-                if (!InstallerDefaultBackground)
-                    InstallerScriptFile.WriteLine(@"#define UseCustomBackground 1");
-                if (!InstallerDefaultEULA)
-                    InstallerScriptFile.WriteLine(@"#define ZennoNiaLicense """ + safeeulaname + @"""");
-                if (!InstallerDefaultReadMe)
-                    InstallerScriptFile.WriteLine(@"#define ZennoNiaReadme """ + safereadmename + @"""");
-                if (!InstallerDefaultIcon)
-                    InstallerScriptFile.WriteLine(@"#define ZennoNiaIcon ""InstallIcon.ico""");
-
-                // The defines are written before the embedded template so the template can refer
-                // to them. Defines for an unselected license, readme, icon or background are left
-                // out altogether rather than written empty.
-                InstallerScriptFile.Write(InstallerTemplate);
-                InstallerScriptFile.Close();
+                    // The defines are written before the embedded template so the template can refer
+                    // to them. Defines for an unselected license, readme, icon or background are left
+                    // out altogether rather than written empty.
+                    InstallerScriptFile.Write(InstallerTemplate);
+                    InstallerScriptFile.Close();
+                }
             }
             catch
             {
@@ -1115,6 +1117,7 @@ namespace VSE
         {
             #region MRUsave
             UserHandler.GetUserHandler().SetAttribute("InstallerCompanyName", InstallerCompanyName, MODULESETTINGS, false);
+            UserHandler.GetUserHandler().SetAttribute("InstallerEffectName", InstallerEffectName, MODULESETTINGS, false);
             UserHandler.GetUserHandler().SetAttribute("InstallerURL", InstallerURL, MODULESETTINGS, false);
             UserHandler.GetUserHandler().SetAttribute("InstallerCopyright", InstallerCopyright, MODULESETTINGS, false);
             UserHandler.GetUserHandler().SetAttribute("InstallerEULA", InstallerEULA, MODULESETTINGS, false);
