@@ -201,6 +201,8 @@ namespace VSE
 				keyBinding.NotifyOnSourceUpdated = true;
 				keyBinding.NotifyOnTargetUpdated = true;
 				KeyableCheckBox.SetBinding(CheckBox.IsCheckedProperty, keyBinding);
+				KeyableCheckBox.Checked -= KeyableChanged;
+				KeyableCheckBox.Unchecked -= KeyableChanged;
 				KeyableCheckBox.Checked += KeyableChanged;
 				KeyableCheckBox.Unchecked += KeyableChanged;
 
@@ -251,10 +253,11 @@ namespace VSE
 
 				updateson = false;
 				// Stops the ratio below from dividing by zero. The layer itself is changed to
-				// 0.0001 here, not only the local value.
+				// 0.0001 here, not only the local value, and so is the height that a reset restores.
 				if (targetlayer.SizeY == 0)
 				{
 					targetlayer.SizeY = 0.0001;
+					defSizeY = targetlayer.SizeY * 100;
 				}
 				// Aspect ratio used by the lock. For example, SizeX 1.6 and SizeY 0.9 give about
 				// 1.78.
@@ -476,12 +479,20 @@ namespace VSE
 				{
 					DefaultFrameMenuItem.IsEnabled = false;
 				}
+				else
+				{
+					DefaultFrameMenuItem.IsEnabled = true;
+				}
 
 				ComboBackSelected.Header = MyLayer.BackName;
 				DefaultBack = MyLayer.BackName;
 				if (string.IsNullOrEmpty(MyLayer.BackName))
 				{
 					DefaultBackMenuItem.IsEnabled = false;
+				}
+				else
+				{
+					DefaultBackMenuItem.IsEnabled = true;
 				}
 
 			}
@@ -778,6 +789,7 @@ namespace VSE
 				MyLayer.VideoInput = -1;
 				MyLayer.ProxyName = mediaPath;
 				ComboSourceSelected.Header = Path.GetFileName(mediaPath);
+				KeyableCheckBox.IsEnabled = false;
 				MyLayer.ReloadProxy();
 				parentnotify.Invoke(this, new RoutedEventArgs());
 

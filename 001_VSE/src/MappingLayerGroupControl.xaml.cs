@@ -186,6 +186,8 @@ namespace VSE
 
                 Binding mybind = new Binding("Keyable") { Source = targetlayer, NotifyOnSourceUpdated = true, NotifyOnTargetUpdated = true };
                 KeyableCheckBox.SetBinding(CheckBox.IsCheckedProperty, mybind);
+                KeyableCheckBox.Checked -= new RoutedEventHandler(this.KeyableChanged);
+                KeyableCheckBox.Unchecked -= new RoutedEventHandler(this.KeyableChanged);
                 KeyableCheckBox.Checked += new RoutedEventHandler(this.KeyableChanged);
                 KeyableCheckBox.Unchecked += new RoutedEventHandler(this.KeyableChanged);
                 // The loaded Keyable value becomes the one restored by the Default menu item.
@@ -226,10 +228,11 @@ namespace VSE
                 // settled.
                 updateson = false;
                 // A zero height would make sizeratio infinite or NaN. The layer itself is changed
-                // to a tiny height, not just the local copy.
+                // to a tiny height, not just the local copy, and so is the height a reset restores.
                 if (targetlayer.SizeY == 0)
                 {
                     targetlayer.SizeY = 0.0001;
+                    defSizeY = targetlayer.SizeY * 100;
                 }
 				// Width over height of the loaded layer, kept so a locked scale keeps its shape.
 				// For example, SizeX 0.5 and SizeY 0.25 give a ratio of 2. SizeY was raised above
@@ -600,6 +603,7 @@ namespace VSE
                                 MyLayer.VideoInput = -1;
                                 MyLayer.ProxyName = openfiles.First();
                                 ComboSourceSelected.Header = System.IO.Path.GetFileName(openfiles.First());
+                                KeyableCheckBox.IsEnabled = false;
                                 MyLayer.ReloadProxy();
                                 parentnotify(this, new RoutedEventArgs());
                                 MainWindow m = System.Windows.Window.GetWindow(this) as MainWindow;
@@ -625,6 +629,7 @@ namespace VSE
                             MyLayer.VideoInput = -1;
                             MyLayer.ProxyName = result;
                             ComboSourceSelected.Header = System.IO.Path.GetFileName(result);
+                            KeyableCheckBox.IsEnabled = false;
                             MyLayer.ReloadProxy();
                             parentnotify(this, new RoutedEventArgs());
                             MainWindow m = System.Windows.Window.GetWindow(this) as MainWindow;
