@@ -32,10 +32,14 @@ namespace VSE
         {
             get
             {
-                ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT Caption FROM Win32_VideoController");
-                foreach (ManagementObject videoInfo in query.Get())
+                using (ManagementObjectSearcher query = new ManagementObjectSearcher("SELECT Caption FROM Win32_VideoController"))
+                using (ManagementObjectCollection results = query.Get())
                 {
-                    m_VideoCardName = videoInfo.Properties["Caption"].Value.ToString();
+                    foreach (ManagementObject videoInfo in results)
+                    {
+                        using (videoInfo)
+                            m_VideoCardName = videoInfo.Properties["Caption"].Value.ToString();
+                    }
                 }
                 return m_VideoCardName;
             }

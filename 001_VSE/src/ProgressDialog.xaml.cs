@@ -83,7 +83,7 @@ namespace VSE
                 if (messageElement.Attribute("value") != null)
                 {
                     double tempdub;
-                    if (double.TryParse(messageElement.Attribute("value").Value.ToString(), out tempdub))
+                    if (double.TryParse(messageElement.Attribute("value").Value.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempdub))
                     {
 
                       m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,

@@ -453,13 +453,14 @@ namespace VSE
           try
           {
              // to check the installed product
-             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\ZennoNia\Version\");
-
-             if (key != null)
+             using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\ZennoNia\Version\"))
              {
-                object keyValObj = key.GetValue("product");
-                if (keyValObj != null)
-                   product = keyValObj as string;
+                if (key != null)
+                {
+                   object keyValObj = key.GetValue("product");
+                   if (keyValObj != null)
+                      product = keyValObj as string;
+                }
              }
           }
           catch
