@@ -69,11 +69,10 @@ namespace VSE {
                 return (FlareFile)base.GetValue(FlareControl.FlareStyleProperty);
             }
             set {
-                FlareFile flareFile = value;
                 // The layer's Filename is written here only when both the layer and the new value
                 // are non-null, so assigning null leaves the layer pointing at its previous file.
-                if (this.MyLayer != null && flareFile != null) {
-                    this.MyLayer.Filename = flareFile.FilePath;
+                if (this.MyLayer != null && value != null) {
+                    this.MyLayer.Filename = value.FilePath;
                     if (this.FlareStyle != null) {
                         // Underscores are doubled because WPF menu headers treat a single
                         // underscore as an access-key marker; "my_flare" would otherwise show as
@@ -98,9 +97,9 @@ namespace VSE {
         /// reads it without a check, so at least one call must supply it.
         /// </summary>
         public void SetLayer(object layer, ObservableCollection<string> MRUlist, RoutedEventHandler parentevent, EventHandler RemoveFlareEvent, EventHandler FlareCloneEvent) {
-            this.parentnotify = (RoutedEventHandler)Delegate.Combine(this.parentnotify, parentevent);
-            this.removeEvent = (EventHandler)Delegate.Combine(this.removeEvent, RemoveFlareEvent);
-            this.cloneEvent = (EventHandler)Delegate.Combine(this.cloneEvent, FlareCloneEvent);
+            this.parentnotify += parentevent;
+            this.removeEvent += RemoveFlareEvent;
+            this.cloneEvent += FlareCloneEvent;
             if (MRUlist != null) {
                 this.MRUflares = MRUlist;
             }
@@ -125,65 +124,65 @@ namespace VSE {
                 binding.NotifyOnSourceUpdated = true;
                 binding.NotifyOnTargetUpdated = true;
                 this.LayerName.SetBinding(TextBox.TextProperty, binding);
-                Binding binding2 = new Binding("Enabled");
-                binding2.Source = this.MyLayer;
-                binding2.Mode = BindingMode.TwoWay;
-                binding2.NotifyOnTargetUpdated = true;
-                binding2.NotifyOnSourceUpdated = true;
+                Binding enabledBinding = new Binding("Enabled");
+                enabledBinding.Source = this.MyLayer;
+                enabledBinding.Mode = BindingMode.TwoWay;
+                enabledBinding.NotifyOnTargetUpdated = true;
+                enabledBinding.NotifyOnSourceUpdated = true;
                 // The Masked binding is left in the default mode, which for IsChecked is two-way,
                 // so the checkbox still writes back to the layer.
-                Binding binding3 = new Binding("Masked");
-                binding3.Source = this.MyLayer;
-                binding3.NotifyOnSourceUpdated = true;
-                binding3.NotifyOnTargetUpdated = true;
-                this.MaskedByVideo.SetBinding(ToggleButton.IsCheckedProperty, binding3);
-                Binding binding4 = new Binding("Scale");
-                binding4.Source = this.MyLayer;
-                binding4.Mode = BindingMode.TwoWay;
-                binding4.NotifyOnTargetUpdated = true;
-                binding4.NotifyOnSourceUpdated = true;
-                binding4.Converter = new FloatToPercentageConverter();
-                this.ScaleSlider.SetBinding(TextSlider.ValueProperty, binding4);
+                Binding maskedBinding = new Binding("Masked");
+                maskedBinding.Source = this.MyLayer;
+                maskedBinding.NotifyOnSourceUpdated = true;
+                maskedBinding.NotifyOnTargetUpdated = true;
+                this.MaskedByVideo.SetBinding(ToggleButton.IsCheckedProperty, maskedBinding);
+                Binding scaleBinding = new Binding("Scale");
+                scaleBinding.Source = this.MyLayer;
+                scaleBinding.Mode = BindingMode.TwoWay;
+                scaleBinding.NotifyOnTargetUpdated = true;
+                scaleBinding.NotifyOnSourceUpdated = true;
+                scaleBinding.Converter = new FloatToPercentageConverter();
+                this.ScaleSlider.SetBinding(TextSlider.ValueProperty, scaleBinding);
                 this.ScaleSlider.ChangeDefault(this._defScale);
-                Binding binding5 = new Binding("FadeOffscreen");
-                binding5.Source = this.MyLayer;
-                binding5.Mode = BindingMode.TwoWay;
-                binding5.NotifyOnTargetUpdated = true;
-                binding5.NotifyOnSourceUpdated = true;
-                binding5.Converter = new FloatToPercentageConverter();
-                this.FadeSlider.SetBinding(TextSlider.ValueProperty, binding5);
+                Binding fadeBinding = new Binding("FadeOffscreen");
+                fadeBinding.Source = this.MyLayer;
+                fadeBinding.Mode = BindingMode.TwoWay;
+                fadeBinding.NotifyOnTargetUpdated = true;
+                fadeBinding.NotifyOnSourceUpdated = true;
+                fadeBinding.Converter = new FloatToPercentageConverter();
+                this.FadeSlider.SetBinding(TextSlider.ValueProperty, fadeBinding);
                 this.FadeSlider.ChangeDefault(this._defFadeOffscreen);
-                Binding binding6 = new Binding("Transparency");
-                binding6.Source = this.MyLayer;
-                binding6.Mode = BindingMode.TwoWay;
-                binding6.NotifyOnTargetUpdated = true;
-                binding6.NotifyOnSourceUpdated = true;
-                binding6.Converter = new FloatToPercentageConverter();
-                this.BrightnessSlider.SetBinding(TextSlider.ValueProperty, binding6);
+                Binding transparencyBinding = new Binding("Transparency");
+                transparencyBinding.Source = this.MyLayer;
+                transparencyBinding.Mode = BindingMode.TwoWay;
+                transparencyBinding.NotifyOnTargetUpdated = true;
+                transparencyBinding.NotifyOnSourceUpdated = true;
+                transparencyBinding.Converter = new FloatToPercentageConverter();
+                this.BrightnessSlider.SetBinding(TextSlider.ValueProperty, transparencyBinding);
                 this.BrightnessSlider.ChangeDefault(this._defTransparency);
-                Binding binding7 = new Binding("PositionX");
-                binding7.Source = this.MyLayer;
-                binding7.Mode = BindingMode.TwoWay;
-                binding7.NotifyOnTargetUpdated = true;
-                binding7.NotifyOnSourceUpdated = true;
-                binding7.Converter = new FloatToPercentageConverter();
-                this.PosXSlider.SetBinding(TextSlider.ValueProperty, binding7);
+                Binding posXBinding = new Binding("PositionX");
+                posXBinding.Source = this.MyLayer;
+                posXBinding.Mode = BindingMode.TwoWay;
+                posXBinding.NotifyOnTargetUpdated = true;
+                posXBinding.NotifyOnSourceUpdated = true;
+                posXBinding.Converter = new FloatToPercentageConverter();
+                this.PosXSlider.SetBinding(TextSlider.ValueProperty, posXBinding);
                 this.PosXSlider.ChangeDefault(this._defPosX);
-                Binding binding8 = new Binding("PositionY");
-                binding8.Source = this.MyLayer;
-                binding8.Mode = BindingMode.TwoWay;
-                binding8.NotifyOnTargetUpdated = true;
-                binding8.NotifyOnSourceUpdated = true;
-                binding8.Converter = new FloatToPercentageConverter();
-                this.PosYSlider.SetBinding(TextSlider.ValueProperty, binding8);
+                Binding posYBinding = new Binding("PositionY");
+                posYBinding.Source = this.MyLayer;
+                posYBinding.Mode = BindingMode.TwoWay;
+                posYBinding.NotifyOnTargetUpdated = true;
+                posYBinding.NotifyOnSourceUpdated = true;
+                posYBinding.Converter = new FloatToPercentageConverter();
+                this.PosYSlider.SetBinding(TextSlider.ValueProperty, posYBinding);
                 this.PosYSlider.ChangeDefault(this._defPosY);
                 this.Position_Spinner.ChangeDefault(this._defPosX, QuadSpinner.XValueProperty);
                 this.Position_Spinner.ChangeDefault(this._defPosY, QuadSpinner.YValueProperty);
-                // Binding2 is attached only here, after Tag is set. Enabled therefore drives the
+                // enabledBinding is attached only here, after Tag is set. Enabled therefore drives the
                 // visibility toggle both ways, and the toggle's Checked and Unchecked handlers
                 // fire once the binding pushes the initial value.
                 this.Hide_Group_Toggle.Tag = this;
-                this.Hide_Group_Toggle.SetBinding(ToggleButton.IsCheckedProperty, binding2);
+                this.Hide_Group_Toggle.SetBinding(ToggleButton.IsCheckedProperty, enabledBinding);
                 this.Hide_Group_Toggle.IsEnabled = true;
                 this.Hide_Group_Toggle.Visibility = Visibility.Visible;
                 FlareFile flareStyle = null;
@@ -214,21 +213,19 @@ namespace VSE {
             // This call precedes the null-state test so the parent is told about every change of
             // state.
             this.parentnotify(this, e);
-            bool? isChecked = toggleButton.IsChecked;
-            bool flag = false;
-            if (isChecked.GetValueOrDefault() == flag & isChecked != null) {
-                this.Parent_Expander_Toggle.IsChecked = new bool?(false);
+            if (toggleButton.IsChecked == false) {
+                this.Parent_Expander_Toggle.IsChecked = false;
             }
         }
 
         public void Expand(bool b) {
-            this.Parent_Expander_Toggle.IsChecked = new bool?(b);
+            this.Parent_Expander_Toggle.IsChecked = b;
         }
 
         private void Remove_Clicked(object sender, RoutedEventArgs e) {
             // The layer is switched off before the remove callback runs, so the parent sees it
             // disabled first.
-            this.Hide_Group_Toggle.IsChecked = new bool?(false);
+            this.Hide_Group_Toggle.IsChecked = false;
             if (this.removeEvent != null) {
                 this.removeEvent(this, EventArgs.Empty);
             }
@@ -294,9 +291,7 @@ namespace VSE {
         /// <summary>
         /// Expanding starts the grid at 0 and animates it to FlareHeight. Collapsing starts from
         /// the current rendered height. FillBehavior.Stop drops the animated value when the run
-        /// ends, so the completed handlers set the final Height. The handler names are swapped
-        /// relative to what they finish: CollapseComplete ends an expand, and ExpandComplete ends a
-        /// collapse.
+        /// ends, so the completed handlers set the final Height.
         /// </summary>
         private static void OnRootExpandCallback(object sender, DependencyPropertyChangedEventArgs e) {
             FlareControl flareControl = sender as FlareControl;
@@ -304,40 +299,38 @@ namespace VSE {
                 if (flareControl.RootExpand) {
                     flareControl.Flare_Control_Grid.Height = 0.0;
                     flareControl.Flare_Control_Grid.Visibility = Visibility.Visible;
-                    DoubleAnimation doubleAnimation = new DoubleAnimation();
-                    doubleAnimation.To = new double?(flareControl.FlareHeight);
-                    doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.15));
-                    doubleAnimation.Completed += new EventHandler(flareControl.CollapseComplete);
-                    doubleAnimation.FillBehavior = FillBehavior.Stop;
-                    flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, doubleAnimation);
+                    DoubleAnimation expandAnimation = new DoubleAnimation();
+                    expandAnimation.To = flareControl.FlareHeight;
+                    expandAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.15));
+                    expandAnimation.Completed += new EventHandler(flareControl.ExpandComplete);
+                    expandAnimation.FillBehavior = FillBehavior.Stop;
+                    flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, expandAnimation);
                     return;
                 }
                 // The height is pinned to ActualHeight first so the collapse animation starts from
                 // the visible size and not from a stale value.
                 flareControl.Flare_Control_Grid.Height = flareControl.Flare_Control_Grid.ActualHeight;
-                DoubleAnimation doubleAnimation2 = new DoubleAnimation();
-                doubleAnimation2.To = new double?(0.0);
-                doubleAnimation2.Duration = new Duration(TimeSpan.FromSeconds(0.15));
-                doubleAnimation2.Completed += new EventHandler(flareControl.ExpandComplete);
-                doubleAnimation2.FillBehavior = FillBehavior.Stop;
-                flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, doubleAnimation2);
+                DoubleAnimation collapseAnimation = new DoubleAnimation();
+                collapseAnimation.To = 0.0;
+                collapseAnimation.Duration = new Duration(TimeSpan.FromSeconds(0.15));
+                collapseAnimation.Completed += new EventHandler(flareControl.CollapseComplete);
+                collapseAnimation.FillBehavior = FillBehavior.Stop;
+                flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, collapseAnimation);
             }
         }
 
-        private void CollapseComplete(object sender, EventArgs e) {
+        private void ExpandComplete(object sender, EventArgs e) {
             this.Flare_Control_Grid.Height = this.FlareHeight;
         }
 
-        private void ExpandComplete(object sender, EventArgs e) {
+        private void CollapseComplete(object sender, EventArgs e) {
             this.Flare_Control_Grid.Height = 0.0;
             this.Flare_Control_Grid.Visibility = Visibility.Collapsed;
         }
 
         private void OnFoldoutDoubleClick(object sender, MouseButtonEventArgs e) {
-            ToggleButton parent_Expander_Toggle = this.Parent_Expander_Toggle;
-            bool? isChecked = this.Parent_Expander_Toggle.IsChecked;
             // An indeterminate state stays null instead of toggling.
-            parent_Expander_Toggle.IsChecked = ((isChecked != null) ? new bool?(!isChecked.GetValueOrDefault()) : null);
+            this.Parent_Expander_Toggle.IsChecked = !this.Parent_Expander_Toggle.IsChecked;
         }
 
         /// <summary>
@@ -348,17 +341,17 @@ namespace VSE {
             if (flareControl != null) {
                 if (flareControl.RootExpand) {
                     flareControl.Flare_Control_Grid.Visibility = Visibility.Visible;
-                    DoubleAnimation doubleAnimation = new DoubleAnimation();
-                    doubleAnimation.To = new double?(flareControl.Flare_Control_Grid.Height);
-                    doubleAnimation.Duration = new Duration(TimeSpan.FromSeconds(5.0));
-                    flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, doubleAnimation);
+                    DoubleAnimation showAnimation = new DoubleAnimation();
+                    showAnimation.To = flareControl.Flare_Control_Grid.Height;
+                    showAnimation.Duration = new Duration(TimeSpan.FromSeconds(5.0));
+                    flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, showAnimation);
                     return;
                 }
                 flareControl.Flare_Control_Grid.Visibility = Visibility.Collapsed;
-                DoubleAnimation doubleAnimation2 = new DoubleAnimation();
-                doubleAnimation2.To = new double?(0.0);
-                doubleAnimation2.Duration = new Duration(TimeSpan.FromSeconds(5.0));
-                flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, doubleAnimation2);
+                DoubleAnimation hideAnimation = new DoubleAnimation();
+                hideAnimation.To = 0.0;
+                hideAnimation.Duration = new Duration(TimeSpan.FromSeconds(5.0));
+                flareControl.Flare_Control_Grid.BeginAnimation(FrameworkElement.HeightProperty, hideAnimation);
             }
         }
 
@@ -373,7 +366,7 @@ namespace VSE {
             this.BrightnessSlider.Value = this._defTransparency;
             this.FadeSlider.Value = this._defFadeOffscreen;
             this.ScaleSlider.Value = this._defScale;
-            this.MaskedByVideo.IsChecked = new bool?(this._defMasked);
+            this.MaskedByVideo.IsChecked = this._defMasked;
             this.parentnotify(this, new RoutedEventArgs());
         }
 
@@ -390,7 +383,7 @@ namespace VSE {
                 string filter = "VSE Lens Flare|*.flare";
                 Action<List<string>> onDialogClosed = delegate(List<string> openfiles) {
                     if (openfiles.Count > 0) {
-                        string item = openfiles.First<string>();
+                        string item = openfiles.First();
                         // A path under FlaresLocation is made relative by cutting off the prefix,
                         // using a case-insensitive test. For example, with FlaresLocation
                         // "C:\Flares\", "c:\flares\a.flare" becomes "a.flare". The MRU list still
@@ -406,11 +399,11 @@ namespace VSE {
                         }
                         // The layer is enabled even when loading failed and FlareStyle was set to
                         // null.
-                        this.Hide_Group_Toggle.IsChecked = new bool?(true);
+                        this.Hide_Group_Toggle.IsChecked = true;
                         this.parentnotify(this, new RoutedEventArgs());
                         MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
                         if (mainWindow != null) {
-                            mainWindow.AddMRUflare(openfiles.First<string>());
+                            mainWindow.AddMRUflare(openfiles.First());
                         }
                     }
                     Mouse.OverrideCursor = null;
@@ -420,29 +413,25 @@ namespace VSE {
                 Win32OpenFileDialogUtil.ShowOpenFileDialog("Select Image", this.FlaresLocation, filter, false, onDialogClosed, null, Application.Current.MainWindow);
                 return;
             }
-            // Only the first file the browser returns is used; both branches below break after it.
-            using (List<string>.Enumerator enumerator = FileBrowserHelper.XDFileBrowserController.StartFileBrowser(this, SelectionMode.Single, DirectoryProperties.ShortcutType.shortcut_static_flare, DirectoryProperties.ShortcutType.shortcut_static_flare).GetEnumerator()) {
-                while (enumerator.MoveNext()) {
-                    string item2 = enumerator.Current;
-                    string item = item2;
-                    if (item.ToLower().StartsWith(this.FlaresLocation.ToLower())) {
-                        item = item.Remove(0, this.FlaresLocation.Length);
-                    }
-                    try {
-                        this.FlareStyle = new FlareFile(item);
-                        this.ComboSourceSelected.Header = this.FlareStyle.BaseName.Replace("_", "__");
-                    } catch {
-                        this.FlareStyle = null;
-                    }
-                    this.Hide_Group_Toggle.IsChecked = new bool?(true);
-                    this.parentnotify(this, new RoutedEventArgs());
-                    MainWindow mainWindow2 = Window.GetWindow(this) as MainWindow;
-                    if (mainWindow2 != null) {
-                        mainWindow2.AddMRUflare(item2);
-                        break;
-                    }
-                    break;
+            // Only the first file the browser returns is used.
+            foreach (string path in FileBrowserHelper.XDFileBrowserController.StartFileBrowser(this, SelectionMode.Single, DirectoryProperties.ShortcutType.shortcut_static_flare, DirectoryProperties.ShortcutType.shortcut_static_flare)) {
+                string item = path;
+                if (item.ToLower().StartsWith(this.FlaresLocation.ToLower())) {
+                    item = item.Remove(0, this.FlaresLocation.Length);
                 }
+                try {
+                    this.FlareStyle = new FlareFile(item);
+                    this.ComboSourceSelected.Header = this.FlareStyle.BaseName.Replace("_", "__");
+                } catch {
+                    this.FlareStyle = null;
+                }
+                this.Hide_Group_Toggle.IsChecked = true;
+                this.parentnotify(this, new RoutedEventArgs());
+                MainWindow mainWindow = Window.GetWindow(this) as MainWindow;
+                if (mainWindow != null) {
+                    mainWindow.AddMRUflare(path);
+                }
+                break;
             }
             Mouse.OverrideCursor = null;
         }
@@ -458,20 +447,20 @@ namespace VSE {
             }
             menuItem.Items.Clear();
             if (this.MRUflares.Count < 1) {
-                MenuItem menuItem2 = new MenuItem();
-                menuItem2.Header = Framework.UI.Localization.LocalizedString.GetStringResource("NoRecentItems");
-                menuItem2.IsEnabled = false;
-                menuItem.Items.Add(menuItem2);
+                MenuItem placeholder = new MenuItem();
+                placeholder.Header = Framework.UI.Localization.LocalizedString.GetStringResource("NoRecentItems");
+                placeholder.IsEnabled = false;
+                menuItem.Items.Add(placeholder);
                 return;
             }
             foreach (string text in this.MRUflares) {
-                MenuItem menuItem3 = new MenuItem();
+                MenuItem recentItem = new MenuItem();
                 TextBlock textBlock = new TextBlock();
                 textBlock.Text = Path.GetFileNameWithoutExtension(text);
-                menuItem3.Header = textBlock;
-                menuItem3.Tag = text;
-                menuItem3.Click += new RoutedEventHandler(this.RecentMenu_Click);
-                menuItem.Items.Add(menuItem3);
+                recentItem.Header = textBlock;
+                recentItem.Tag = text;
+                recentItem.Click += new RoutedEventHandler(this.RecentMenu_Click);
+                menuItem.Items.Add(recentItem);
             }
         }
 
@@ -494,14 +483,14 @@ namespace VSE {
             }
             e.Handled = true;
             try {
-                string str = text;
-                if (str.ToLower().StartsWith(this.FlaresLocation.ToLower())) {
-                    str = str.Remove(0, this.FlaresLocation.Length);
+                string item = text;
+                if (item.ToLower().StartsWith(this.FlaresLocation.ToLower())) {
+                    item = item.Remove(0, this.FlaresLocation.Length);
                 }
-                this.FlareStyle = new FlareFile(str);
+                this.FlareStyle = new FlareFile(item);
                 this.ComboSourceSelected.Header = this.FlareStyle.BaseName.Replace("_", "__");
                 // Unlike Browse, a load failure here leaves the Enabled state unchanged.
-                this.Hide_Group_Toggle.IsChecked = new bool?(true);
+                this.Hide_Group_Toggle.IsChecked = true;
             } catch {
                 this.FlareStyle = null;
             }

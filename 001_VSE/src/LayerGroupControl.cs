@@ -235,17 +235,14 @@ namespace VSE
                     control.AllChildren.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                     control.AllChildren.Height = 0;
                     // FillBehavior.Stop drops the animated value when the animation ends, and
-                    // CollapseComplete then sets the final height.
+                    // ExpandComplete then sets the final height.
                     DoubleAnimation da = new DoubleAnimation()
                     {
                         To = control.AllChildren.DesiredSize.Height,
                         Duration = new Duration(new TimeSpan(0, 0, 0, 0, 150)),
                         FillBehavior = FillBehavior.Stop
                     };
-                    // The names are crossed: CollapseComplete runs after expanding and
-                    // ExpandComplete after collapsing. Each handler does the work its opposite
-                    // name suggests, so swap only both the names and the wiring together.
-                    da.Completed += control.CollapseComplete;
+                    da.Completed += control.ExpandComplete;
                     control.AllChildren.BeginAnimation(StackPanel.HeightProperty, da);
                 }
                 else
@@ -259,20 +256,20 @@ namespace VSE
                         Duration = new Duration(new TimeSpan(0, 0, 0, 0, 150)),
                         FillBehavior = FillBehavior.Stop
                     };
-                    da.Completed += control.ExpandComplete;
+                    da.Completed += control.CollapseComplete;
                     control.AllChildren.BeginAnimation(StackPanel.HeightProperty, da);
                 }
             }
         }
 
-        void CollapseComplete(object sender, EventArgs e)
+        void ExpandComplete(object sender, EventArgs e)
         {
             // Height goes back to NaN (Auto) so the panel follows later changes in its content
             // instead of keeping the height it had when the animation ended.
             AllChildren.Height = double.NaN;
         }
 
-        void ExpandComplete(object sender, EventArgs e)
+        void CollapseComplete(object sender, EventArgs e)
         {
             // Height is held at 0 after FillBehavior.Stop drops the animated value. Otherwise the
             // height set before collapsing would return for a moment before Collapsed takes
