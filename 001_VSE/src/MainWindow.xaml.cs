@@ -72,7 +72,7 @@ namespace VSE
     private bool localInitialized;
 
     private bool TitleSafeOverlay = false;
-    private bool ActionafeOverlay = false;
+    private bool ActionSafeOverlay = false;
     private bool CenterCrossOverlay = false;
 
     public const int HWND_TOP = 0;
@@ -173,7 +173,7 @@ namespace VSE
     private string m_defaultProjectDir = string.Empty;
     private string m_lastPSDdir = string.Empty;
     private string m_lastPanoDir = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
-    private string m_lastProjecDir = string.Empty;
+    private string m_lastProjectDir = string.Empty;
 
     private string remoteExportLoc = string.Empty;
     public bool updatesenabled = true;
@@ -263,7 +263,7 @@ namespace VSE
 
       // Advance per timer tick for a T-bar sweep. With the default Speed of 5, this is 1/(5*30) ≈
       // 0.00667, so a full sweep takes 150 ticks.
-      barstep = 1.0 / ((double)Speed * (double)30.0);
+      barstep = 1.0 / (Speed * 30.0);
 
       ParseCmdArgs();
 
@@ -302,9 +302,9 @@ namespace VSE
 
       if (standalone == true)
       {
-        if (!string.IsNullOrEmpty(m_lastProjecDir))
+        if (!string.IsNullOrEmpty(m_lastProjectDir))
         {
-          m_defaultProjectDir = m_lastProjecDir;
+          m_defaultProjectDir = m_lastProjectDir;
         }
 
         this.Minimize_Button.Visibility = System.Windows.Visibility.Visible;
@@ -346,11 +346,9 @@ namespace VSE
 
 
       bool gotFlag = false;
-
-      gotFlag = false;
       if (bool.TryParse(GetSavedString("safe_area_16x9"), out gotFlag))
       {
-        ActionafeOverlay = gotFlag;
+        ActionSafeOverlay = gotFlag;
       }
 
       gotFlag = false;
@@ -365,17 +363,17 @@ namespace VSE
         CenterCrossOverlay = gotFlag;
       }
 
-      this.ActionSafeMenu.IsChecked = ActionafeOverlay;
+      this.ActionSafeMenu.IsChecked = ActionSafeOverlay;
       this.TitleSafeMenu.IsChecked = TitleSafeOverlay;
       this.CenterCrossMenu.IsChecked = CenterCrossOverlay;
-      HolosetEditor.SetOverlays(ActionafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
+      HolosetEditor.SetOverlays(ActionSafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
 
 
 
-      string sprospsddir = this.GetSavedString("psddir");
-      if (!string.IsNullOrEmpty(sprospsddir) && Directory.Exists(sprospsddir))
+      string savedPsdDir = this.GetSavedString("psddir");
+      if (!string.IsNullOrEmpty(savedPsdDir) && Directory.Exists(savedPsdDir))
       {
-        m_lastPSDdir = sprospsddir;
+        m_lastPSDdir = savedPsdDir;
       }
 
       else
@@ -383,36 +381,36 @@ namespace VSE
         m_lastPSDdir = m_psdDir;
       }
 
-      string sprospanodir = this.GetSavedString("panodir");
-      if (!string.IsNullOrEmpty(sprospanodir) && Directory.Exists(sprospanodir))
+      string savedPanoDir = this.GetSavedString("panodir");
+      if (!string.IsNullOrEmpty(savedPanoDir) && Directory.Exists(savedPanoDir))
       {
-        m_lastPanoDir = sprospanodir;
+        m_lastPanoDir = savedPanoDir;
       }
 
 
-      string sprosprojecdir = this.GetSavedString("projectdir");
-      if (!string.IsNullOrEmpty(sprosprojecdir) && Directory.Exists(sprosprojecdir))
+      string savedProjectDir = this.GetSavedString("projectdir");
+      if (!string.IsNullOrEmpty(savedProjectDir) && Directory.Exists(savedProjectDir))
       {
-        m_lastProjecDir = sprosprojecdir;
+        m_lastProjectDir = savedProjectDir;
       }
 
       else if (this.standalone == true)
       {
-        m_lastProjecDir = string.Empty;
+        m_lastProjectDir = string.Empty;
       }
 
       else
       {
-        this.m_lastProjecDir = this.m_defaultProjectDir;
+        this.m_lastProjectDir = this.m_defaultProjectDir;
       }
 
       MainPreview.FlaresDirectory = m_flaresDir;
 
 
-      string sprosinstallerdir = GetSavedString("installerdir");
-      if (!string.IsNullOrEmpty(sprosinstallerdir) && Directory.Exists(sprosinstallerdir))
+      string savedInstallerDir = GetSavedString("installerdir");
+      if (!string.IsNullOrEmpty(savedInstallerDir) && Directory.Exists(savedInstallerDir))
       {
-        LastInstallerDir = sprosinstallerdir;
+        LastInstallerDir = savedInstallerDir;
       }
 
       else
@@ -428,24 +426,24 @@ namespace VSE
       // therefore be contiguous from 0.
       while (ok)
       {
-        string sprosrecentproject = GetSavedString("RecentProject" + inum.ToString());
-        if (sprosrecentproject == null || sprosrecentproject == string.Empty)
+        string recentProject = GetSavedString("RecentProject" + inum.ToString());
+        if (recentProject == null || recentProject == string.Empty)
         {
           ok = false;
         }
 
         else
         {
-          if (File.Exists(sprosrecentproject))
+          if (File.Exists(recentProject))
           {
             // The path is rebuilt as directory + "\" + file name, so it has the same form as later
             // additions and Contains finds duplicates.
-            sprosrecentproject = Path.GetDirectoryName(sprosrecentproject) + "\\" + Path.GetFileName(sprosrecentproject);
+            recentProject = Path.GetDirectoryName(recentProject) + "\\" + Path.GetFileName(recentProject);
             // Projects from a templates folder are never listed as recent, neither on load nor in
             // AddMRUproject.
-            if (!this.MRUprojects.Contains(sprosrecentproject) && !Path.GetDirectoryName(sprosrecentproject).ToLower().Contains("\\templates\\"))
+            if (!this.MRUprojects.Contains(recentProject) && !Path.GetDirectoryName(recentProject).ToLower().Contains("\\templates\\"))
             {
-              MRUprojects.Add(sprosrecentproject);
+              MRUprojects.Add(recentProject);
             }
           }
         }
@@ -460,20 +458,20 @@ namespace VSE
 
       while (ok == true)
       {
-        string sprosrecentimage = GetSavedString("RecentImage" + inum.ToString());
-        if (sprosrecentimage == null || sprosrecentimage == string.Empty)
+        string recentImage = GetSavedString("RecentImage" + inum.ToString());
+        if (recentImage == null || recentImage == string.Empty)
         {
           ok = false;
         }
 
         else
         {
-          if (File.Exists(sprosrecentimage))
+          if (File.Exists(recentImage))
           {
-            sprosrecentimage = Path.GetDirectoryName(sprosrecentimage) + "\\" + Path.GetFileName(sprosrecentimage);
-            if (this.MRUimages.Contains(sprosrecentimage) == false)
+            recentImage = Path.GetDirectoryName(recentImage) + "\\" + Path.GetFileName(recentImage);
+            if (this.MRUimages.Contains(recentImage) == false)
             {
-              MRUimages.Add(sprosrecentimage);
+              MRUimages.Add(recentImage);
             }
           }
         }
@@ -488,20 +486,20 @@ namespace VSE
 
       while (ok == true)
       {
-        string sprosrecentflare = this.GetSavedString("RecentFlare" + inum.ToString());
-        if (sprosrecentflare == null || sprosrecentflare == string.Empty)
+        string recentFlare = this.GetSavedString("RecentFlare" + inum.ToString());
+        if (recentFlare == null || recentFlare == string.Empty)
         {
           ok = false;
         }
 
         else
         {
-          if (File.Exists(sprosrecentflare))
+          if (File.Exists(recentFlare))
           {
-            sprosrecentflare = Path.GetDirectoryName(sprosrecentflare) + "\\" + Path.GetFileName(sprosrecentflare);
-            if (this.MRUflares.Contains(sprosrecentflare) == false)
+            recentFlare = Path.GetDirectoryName(recentFlare) + "\\" + Path.GetFileName(recentFlare);
+            if (this.MRUflares.Contains(recentFlare) == false)
             {
-              this.MRUflares.Add(sprosrecentflare);
+              this.MRUflares.Add(recentFlare);
             }
           }
         }
@@ -540,7 +538,7 @@ namespace VSE
 
       if (Speed > 0.0f)
       {
-        barstep = 1.0 / ((double)Speed * (double)30.0);
+        barstep = 1.0 / (Speed * 30.0);
         MainPreview.AnimateTo(liveSetCombo.LiveSetsList.SelectedItem.Offset.X, liveSetCombo.LiveSetsList.SelectedItem.Offset.Y, liveSetCombo.LiveSetsList.SelectedItem.Scale);
         IsAnimating = true;
       }
@@ -650,7 +648,6 @@ namespace VSE
         }
 
 
-        string[] rsrcNames = this.GetType().Assembly.GetManifestResourceNames();
         string config = string.Empty;
         string nt_InstallDir = Path.GetDirectoryName(System.Reflection.Assembly.GetAssembly(this.GetType()).Location);
 
@@ -764,7 +761,7 @@ namespace VSE
 
       // Keeps the six most recent entries, newest first. Re-adding an existing entry moves it to
       // the front instead of duplicating it.
-      while (MRUimages.Count > 6)
+      while (MRUimages.Count > MAXMRUimages)
       {
         MRUimages.Remove(MRUimages.Last());
       }
@@ -781,7 +778,7 @@ namespace VSE
 
       MRUflares.Insert(0, newfile);
 
-      while (MRUflares.Count > 6)
+      while (MRUflares.Count > MAXMRUflares)
       {
         MRUflares.Remove(MRUflares.Last());
       }
@@ -813,7 +810,7 @@ namespace VSE
       }
 
       
-      while (this.MRUprojects.Count > 6)
+      while (this.MRUprojects.Count > MAXMRUprojects)
       {
         this.MRUprojects.Remove(this.MRUprojects.Last());
       }
@@ -847,7 +844,6 @@ namespace VSE
         {
           if (pp != null)
           {
-            IntPtr handle = pp.MainWindowHandle;
             if (pp.MainWindowHandle != IntPtr.Zero)
             {
               myProcess = pp;
@@ -951,8 +947,6 @@ namespace VSE
     private delegate void BeginLoadDelegate();
     private void BeginLoad()
     {
-      Stopwatch st = Stopwatch.StartNew();
-
       Framework.UI.NetUtilities.BeginInvokeIfNecessary(() =>
       {
         this.Animation_Controls_grid.Visibility = System.Windows.Visibility.Hidden;
@@ -965,7 +959,6 @@ namespace VSE
       {
         string projdir = Path.GetDirectoryName(this.filetoload);
 
-        this.LiveSet_Name.Dispatcher.CheckAccess();
         this.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
         {
           this.Animation_Controls_grid.Visibility = System.Windows.Visibility.Visible;
@@ -1010,9 +1003,6 @@ namespace VSE
               myAlias = angleDisplayName;
             }
 
-            string thumbname = projdir + "\\" + myAlias + ".png";
-            string oldThumbname = projdir + "\\" + angleDisplayName + ".png";
-
             MainPreview.UpdateAngleThumb(i, false);
 
             SetProgressValue(0);
@@ -1052,15 +1042,14 @@ namespace VSE
               }
             }
 
-            RoutedEventArgs ee = new RoutedEventArgs();
-            AngleSelected(AnglesBin_stack.Children[defaultangle], ee);
+            AngleSelected(AnglesBin_stack.Children[defaultangle], new RoutedEventArgs());
           }
 
           SetProgressMessage("Load Complete ...");
 
           MainPreview.UpdateZoomThumb();
 
-          MainPreview.SetOverlays(ActionafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
+          MainPreview.SetOverlays(ActionSafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
 
           MainPreview.RequestRefresh();
         }));
@@ -1116,10 +1105,6 @@ namespace VSE
     private void SetZoomIcon(int angle)
     {
       if ((MainPreview == null) || (MainPreview.NumAngles() < 1)) { return; }
-
-      string pngName = MainPreview.Angle(angle).DisplayName;
-
-      string thumbname = Path.GetDirectoryName(ProjectName) + "\\" + Path.GetFileNameWithoutExtension(ProjectName) + "\\" + pngName + ".png";
 
       _liveSetsCombo.ThumbnailSource = MainPreview.AngleThumbs[angle];
 
@@ -1349,7 +1334,6 @@ namespace VSE
           SetZoomIcon(this.SelectedAngle);
 
 
-          this.MainPreview.Dispatcher.CheckAccess();
           updatesenabled = true;
           MainPreview.RequestRefresh();
           if (openedProgress)
@@ -1531,7 +1515,6 @@ namespace VSE
         LayerGroupControl lyr = (sender as System.Windows.Controls.Primitives.ToggleButton).Tag as LayerGroupControl;
         if (lyr != null)
         {
-          Stopwatch st = Stopwatch.StartNew();
           MainPreview.ToggleGroup(lyr.MyLayer, lyr.Enabled);
           e.Handled = true;
         }
@@ -1541,7 +1524,6 @@ namespace VSE
       {
         LayerGroupControl uicombolayer = sender as LayerGroupControl;
 
-        LayerGroup combolayer = uicombolayer.MyLayer as MappingLayerGroup;
         StackPanel parent = uicombolayer.AllChildren;
 
         string layername = uicombolayer.MyLayer.SelectedStyle;
@@ -1551,20 +1533,20 @@ namespace VSE
         {
           if (o.GetType() == typeof(LayerGroupControl))
           {
-            var o_controlOuterName = o as LayerGroupControl;
+            var groupControl = o as LayerGroupControl;
 
-            if (o_controlOuterName != null && o_controlOuterName.MyLayer.Name == prevname)
+            if (groupControl != null && groupControl.MyLayer.Name == prevname)
             {
-              o_controlOuterName.Enabled = false;
-              o_controlOuterName.MyLayer.UserVisible = false;
-              MainPreview.ToggleGroup(o_controlOuterName.MyLayer, o_controlOuterName.Enabled);
+              groupControl.Enabled = false;
+              groupControl.MyLayer.UserVisible = false;
+              MainPreview.ToggleGroup(groupControl.MyLayer, groupControl.Enabled);
             }
 
-            else if (o_controlOuterName != null && o_controlOuterName.MyLayer.Name == layername)
+            else if (groupControl != null && groupControl.MyLayer.Name == layername)
             {
-              o_controlOuterName.Enabled = true;
-              o_controlOuterName.MyLayer.UserVisible = true;
-              MainPreview.ToggleGroup(o_controlOuterName.MyLayer, o_controlOuterName.Enabled);
+              groupControl.Enabled = true;
+              groupControl.MyLayer.UserVisible = true;
+              MainPreview.ToggleGroup(groupControl.MyLayer, groupControl.Enabled);
             }
           }
         }
@@ -1751,11 +1733,11 @@ namespace VSE
 
       if (saved == false)
       {
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("FailedToSaveProperlyPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("FailedToSaveProperlyPeriod");
+        okDialog.ShowDialog();
         return false;
       }
 
@@ -1778,7 +1760,7 @@ namespace VSE
     {
       System.Windows.Forms.SaveFileDialog fdlg = new System.Windows.Forms.SaveFileDialog();
 
-      fdlg.InitialDirectory = m_lastProjecDir;
+      fdlg.InitialDirectory = m_lastProjectDir;
 
       fdlg.Title = LocalizedString.GetStringResource("SaveProject");
       fdlg.DefaultExt = "lsproj";
@@ -1798,11 +1780,11 @@ namespace VSE
     {
       if (MainPreview.NumAngles() < 1)
       {
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("NoProjectLoadedPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("NoProjectLoadedPeriod");
+        okDialog.ShowDialog();
         this.IsHitTestVisible = true;
         this.Focusable = true;
         MainPreview.RequestRefresh();
@@ -1820,11 +1802,11 @@ namespace VSE
       if (MainPreview.NumAngles() < 1)
       {
         CloseProgressThread();
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("NoProjectLoadedPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("NoProjectLoadedPeriod");
+        okDialog.ShowDialog();
         this.IsHitTestVisible = true;
         this.Focusable = true;
         MainPreview.RequestRefresh();
@@ -1857,11 +1839,11 @@ namespace VSE
         this.CloseProgressThread();
         Mouse.OverrideCursor = null;
 
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("FailedToSaveProperlyPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("FailedToSaveProperlyPeriod");
+        okDialog.ShowDialog();
 
         MainPreview.RequestRefresh();
         this.Focus();
@@ -1946,10 +1928,9 @@ namespace VSE
             this.MakeInstaller = false;
             this.CloseProgressThread();
             MainPreview.FreeCompilers();
-            RoutedEventArgs ee = new RoutedEventArgs();
             // On cancel or failure, the angle that was selected before the export began is
             // reselected.
-            AngleSelected(AnglesBin_stack.Children[m_savedangle], ee);
+            AngleSelected(AnglesBin_stack.Children[m_savedangle], new RoutedEventArgs());
             return;
           }
 
@@ -1962,14 +1943,13 @@ namespace VSE
             MainPreview.RequestRefresh();
             Mouse.OverrideCursor = null;
 
-            OKDialog oKDialog1 = new OKDialog();
-            oKDialog1.Owner = (Window)this;
-            oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-            oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("VirtualSetGenerationFailedPeriod");
-            ((Window)oKDialog1).ShowDialog();
+            OKDialog okDialog = new OKDialog();
+            okDialog.Owner = this;
+            okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+            okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("VirtualSetGenerationFailedPeriod");
+            okDialog.ShowDialog();
 
-            RoutedEventArgs ee = new RoutedEventArgs();
-            AngleSelected(AnglesBin_stack.Children[m_savedangle], ee);
+            AngleSelected(AnglesBin_stack.Children[m_savedangle], new RoutedEventArgs());
             return;
           }
 
@@ -1988,8 +1968,7 @@ namespace VSE
               else
               {
                 AddMRUproject(ProjectName);
-                RoutedEventArgs ee = new RoutedEventArgs();
-                AngleSelected(AnglesBin_stack.Children[m_savedangle], ee);
+                AngleSelected(AnglesBin_stack.Children[m_savedangle], new RoutedEventArgs());
 
                 this.CloseProgressThread();
                 exportinprogress = false;
@@ -2041,11 +2020,11 @@ namespace VSE
             Mouse.OverrideCursor = null;
             ProjectChanged = true;
 
-            OKDialog oKDialog1 = new OKDialog();
-            oKDialog1.Owner = (Window)this;
-            oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("LoadCanceled");
-            oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("LoadCanceledPeriod");
-            ((Window)oKDialog1).ShowDialog();
+            OKDialog okDialog = new OKDialog();
+            okDialog.Owner = this;
+            okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("LoadCanceled");
+            okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("LoadCanceledPeriod");
+            okDialog.ShowDialog();
           }
 
           else if (e.Failed)
@@ -2055,11 +2034,11 @@ namespace VSE
             Mouse.OverrideCursor = null;
             ProjectChanged = true;
 
-            OKDialog oKDialog1 = new OKDialog();
-            oKDialog1.Owner = (Window)this;
-            oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("LoadFailed");
-            oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("LoadFailedPeriod");
-            ((Window)oKDialog1).ShowDialog();
+            OKDialog okDialog = new OKDialog();
+            okDialog.Owner = this;
+            okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("LoadFailed");
+            okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("LoadFailedPeriod");
+            okDialog.ShowDialog();
           }
         }));
       }
@@ -2070,7 +2049,6 @@ namespace VSE
 
     private void ListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
     {
-      ListBox temp = (System.Windows.Controls.ListBox)sender;
       ProjectChanged = true;
     }
 
@@ -2093,7 +2071,7 @@ namespace VSE
         else
         {
           // Same derivation as in the constructor. Speed 2 gives 1/60 per tick.
-          wnd.barstep = (double)1.0 / ((double)wnd.Speed * (double)30.0);
+          wnd.barstep = 1.0 / (wnd.Speed * 30.0);
         }
       }
     }
@@ -2217,7 +2195,7 @@ namespace VSE
       startupdialog.AddRecentProjects(this.MRUprojects);
       startupdialog.LastPSDdir = m_lastPSDdir;
       startupdialog.LastPanoDir = m_lastPanoDir;
-      startupdialog.LastProjectDir = m_lastProjecDir;
+      startupdialog.LastProjectDir = m_lastProjectDir;
       if (templatesonly == true)
       {
         startupdialog.TemplatesOnly();
@@ -2229,7 +2207,7 @@ namespace VSE
         Mouse.OverrideCursor = null;
         m_lastPSDdir = startupdialog.LastPSDdir;
         m_lastPanoDir = startupdialog.LastPanoDir;
-        m_lastProjecDir = startupdialog.LastProjectDir;
+        m_lastProjectDir = startupdialog.LastProjectDir;
 
         if (startupdialog.IsPanorama == true)
         {
@@ -2241,9 +2219,9 @@ namespace VSE
         {
           if (!String.IsNullOrEmpty(startupdialog.SelectedProject))
           {
-            string seleproject = startupdialog.SelectedProject;
+            string selectedProject = startupdialog.SelectedProject;
 
-            string ext = Path.GetExtension(seleproject);
+            string ext = Path.GetExtension(selectedProject);
             if (!String.IsNullOrEmpty(ext))
             {
               if (ext.ToLower().Contains("hsproj"))
@@ -2251,8 +2229,8 @@ namespace VSE
                 if (supportsHolosets)
                 {
                   ShowHoloset(true);
-                  AddMRUproject(seleproject);
-                  HolosetEditor.Open(seleproject);
+                  AddMRUproject(selectedProject);
+                  HolosetEditor.Open(selectedProject);
                 }
                 else
                 {
@@ -2272,7 +2250,7 @@ namespace VSE
               else
               {
                 ShowHoloset(false);
-                FileLoad(seleproject);
+                FileLoad(selectedProject);
               }
             }
           }
@@ -2351,13 +2329,13 @@ namespace VSE
         SetSavedString("RecentFlare" + i.ToString(), MRUflares[i]);
       }
 
-      SetSavedString("safe_area_16x9", ActionafeOverlay.ToString());
+      SetSavedString("safe_area_16x9", ActionSafeOverlay.ToString());
       SetSavedString("safe_area_4x3", TitleSafeOverlay.ToString());
       SetSavedString("center_cross", CenterCrossOverlay.ToString());
 
       SetSavedString("psddir", m_lastPSDdir);
       SetSavedString("panodir", m_lastPanoDir);
-      SetSavedString("projectdir", m_lastProjecDir);
+      SetSavedString("projectdir", m_lastProjectDir);
       SetSavedString("installerdir", LastInstallerDir);
 
       UserHandler.GetUserHandler().TriggerSaveForExit();
@@ -2524,21 +2502,21 @@ namespace VSE
 
     public void SetOverlays(bool actionSafe, bool titleSafe, bool centerCross)
     {
-      ActionSafeMenu.IsChecked = ActionafeOverlay = actionSafe;
+      ActionSafeMenu.IsChecked = ActionSafeOverlay = actionSafe;
       TitleSafeMenu.IsChecked = TitleSafeOverlay = titleSafe;
       CenterCrossMenu.IsChecked = CenterCrossOverlay = centerCross;
-      MainPreview.SetOverlays(ActionafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
+      MainPreview.SetOverlays(ActionSafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
     }
 
     public void OnViewMenuClick(object sender, RoutedEventArgs e)
     {
       if (sender is MenuItem)
       {
-        ActionafeOverlay = ActionSafeMenu.IsChecked;
+        ActionSafeOverlay = ActionSafeMenu.IsChecked;
         TitleSafeOverlay = TitleSafeMenu.IsChecked;
         CenterCrossOverlay = CenterCrossMenu.IsChecked;
-        MainPreview.SetOverlays(ActionafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
-        HolosetEditor.SetOverlays(ActionafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
+        MainPreview.SetOverlays(ActionSafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
+        HolosetEditor.SetOverlays(ActionSafeOverlay, TitleSafeOverlay, CenterCrossOverlay);
       }
     }
 
@@ -2564,14 +2542,12 @@ namespace VSE
         string path = Path.GetDirectoryName(s);
         // The recent-menu header is grandparent\parent\file name. For C:\A\B\x.lsproj that is
         // "A\B\x".
-        string hold = Path.GetFileNameWithoutExtension(Path.GetDirectoryName(s));
-        string hold2 = Path.GetFileNameWithoutExtension(Path.GetDirectoryName(path));
-        string filepret = Path.GetFileNameWithoutExtension(s);
-        
-        string holder = hold2 + "\\" + hold + "\\" + filepret;
+        string parentName = Path.GetFileNameWithoutExtension(Path.GetDirectoryName(s));
+        string grandparentName = Path.GetFileNameWithoutExtension(Path.GetDirectoryName(path));
+        string fileName = Path.GetFileNameWithoutExtension(s);
 
         MenuItem newmenu = new MenuItem();
-        newmenu.Header = holder;
+        newmenu.Header = grandparentName + "\\" + parentName + "\\" + fileName;
         newmenu.Tag = s;
         newmenu.Click += RecentMenuClick;
         submenu.Items.Add(newmenu);
@@ -2624,17 +2600,15 @@ namespace VSE
 
       else
       {
-        ProcessStartInfo info2 = new ProcessStartInfo();
-        info2.WindowStyle = ProcessWindowStyle.Normal;
-        info2.FileName = pathToOpen;
+        ProcessStartInfo info = new ProcessStartInfo();
+        info.WindowStyle = ProcessWindowStyle.Normal;
+        info.FileName = pathToOpen;
 
-        Process.Start(info2).WaitForInputIdle();
+        Process.Start(info).WaitForInputIdle();
         Thread.Sleep(600);
         string pdfName = Path.GetFileName(pathToOpen) + " - Adobe Reader";
 
         IntPtr pdfHwnd = FindWindow(IntPtr.Zero, pdfName);
-
-        Process[] pdfArray = Process.GetProcessesByName("AcroRd32");
 
         SetFocus(pdfHwnd);
 
@@ -2855,8 +2829,7 @@ namespace VSE
         StackPanel parent;
         if (parentobj.GetType() == typeof(LayerGroupControl))
         {
-          LayerGroupControl asdf = parentobj as LayerGroupControl;
-          parent = asdf.AllChildren;
+          parent = (parentobj as LayerGroupControl).AllChildren;
         }
 
         else
@@ -2948,8 +2921,8 @@ namespace VSE
         {
           // Sources come back as a contiguous native array. Entry i sits at base + i *
           // sizeof(source_t).
-          var sofar = (ZennoNia.NDIlib.source_t)Marshal.PtrToStructure(actual_t_ptrs + (Int32)(i * source_t_size), typeof(ZennoNia.NDIlib.source_t));
-          string machinewithchannel = Framework.UI.Utf8.Utf8ToString(sofar.p_ndi_name);
+          var source = (ZennoNia.NDIlib.source_t)Marshal.PtrToStructure(actual_t_ptrs + (Int32)(i * source_t_size), typeof(ZennoNia.NDIlib.source_t));
+          string machinewithchannel = Framework.UI.Utf8.Utf8ToString(source.p_ndi_name);
           // Only names of the form "MACHINE (channel)" with a non-empty machine part are offered.
           // Duplicates are collapsed, so each machine appears once however many channels it has.
           int baseIndex = machinewithchannel.IndexOf(" (");
@@ -3033,14 +3006,14 @@ namespace VSE
       {
         Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
-        OKDialog hoodle = new OKDialog();
-        hoodle.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-        hoodle.Dialog_Title.Content = LocalizedString.GetStringResource("ContactingRemoteMachine");
-        hoodle.Dialog_Message.Text = LocalizedString.GetStringResource("PleaseWaitEllipsis");
-        hoodle.Button_1.Visibility = System.Windows.Visibility.Collapsed;
-        hoodle.ShowActivated = true;
-        hoodle.Owner = this;
-        hoodle.Show();
+        OKDialog contactingDialog = new OKDialog();
+        contactingDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        contactingDialog.Dialog_Title.Content = LocalizedString.GetStringResource("ContactingRemoteMachine");
+        contactingDialog.Dialog_Message.Text = LocalizedString.GetStringResource("PleaseWaitEllipsis");
+        contactingDialog.Button_1.Visibility = System.Windows.Visibility.Collapsed;
+        contactingDialog.ShowActivated = true;
+        contactingDialog.Owner = this;
+        contactingDialog.Show();
 
         string extraPath = Path.GetDirectoryName(ProjectName);
         extraPath = Path.GetFileName(extraPath);
@@ -3079,18 +3052,18 @@ namespace VSE
 
         if (failed)
         {
-          hoodle.Close();
+          contactingDialog.Close();
           Mouse.OverrideCursor = null;
           remoteExportLoc = string.Empty;
-          OKDialog oKDialog1 = new OKDialog();
-          oKDialog1.Owner = (Window)this;
-          oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-          oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("CommunicationFailurePeriod");
-          ((Window)oKDialog1).ShowDialog();
+          OKDialog okDialog = new OKDialog();
+          okDialog.Owner = this;
+          okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+          okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("CommunicationFailurePeriod");
+          okDialog.ShowDialog();
           return;
         }
 
-        hoodle.Close();
+        contactingDialog.Close();
         Mouse.OverrideCursor = null;
       }
 
@@ -3114,11 +3087,11 @@ namespace VSE
 
       if (MainPreview.NumAngles() < 1)
       {
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("NoProjectLoadedPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("NoProjectLoadedPeriod");
+        okDialog.ShowDialog();
         this.IsHitTestVisible = true;
         this.Focusable = true;
         MainPreview.RequestRefresh();
@@ -3170,11 +3143,11 @@ namespace VSE
 
       if (MainPreview.NumAngles() < 1)
       {
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("Error");
-        oKDialog1.Dialog_Message.Text = (string)LocalizedString.GetStringResource("NoProjectLoadedPeriod");
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Owner = this;
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("Error");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("NoProjectLoadedPeriod");
+        okDialog.ShowDialog();
         this.IsHitTestVisible = true;
         this.Focusable = true;
         MainPreview.RequestRefresh();
@@ -3282,14 +3255,12 @@ namespace VSE
         this.CloseProgressThread();
         Mouse.OverrideCursor = null;
 
-        Mouse.OverrideCursor = null;
-
-        OKDialog oKDialog1 = new OKDialog();
-        oKDialog1.Dialog_Title.Content = (object)LocalizedString.GetStringResource("CreationFailed");
-        oKDialog1.Dialog_Message.Text = LocalizedString.GetStringResource("WereSorryCommaEhPeriodAnUnrecognizedErrorConditionPreventedTheInstallerFromBeingCreatedPeriod");
-        oKDialog1.Owner = (Window)this;
-        oKDialog1.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-        ((Window)oKDialog1).ShowDialog();
+        OKDialog okDialog = new OKDialog();
+        okDialog.Dialog_Title.Content = LocalizedString.GetStringResource("CreationFailed");
+        okDialog.Dialog_Message.Text = LocalizedString.GetStringResource("WereSorryCommaEhPeriodAnUnrecognizedErrorConditionPreventedTheInstallerFromBeingCreatedPeriod");
+        okDialog.Owner = this;
+        okDialog.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        okDialog.ShowDialog();
       }));
     }
 
@@ -3575,8 +3546,7 @@ namespace VSE
           {
             ang.Selected = false;
           }
-          RoutedEventArgs ee = new RoutedEventArgs();
-          AngleSelected(AnglesBin_stack.Children[m_savedangle], ee);
+          AngleSelected(AnglesBin_stack.Children[m_savedangle], new RoutedEventArgs());
         }
         this.CloseProgressThread();
         exportinprogress = false;
