@@ -190,7 +190,7 @@ namespace VSE
          WriteableBitmapUriSource w = new WriteableBitmapUriSource();
          w.uri = new System.Uri("c:\\From Photoshop....png");
 
-         w.writeablebitmap = new System.Windows.Media.Imaging.WriteableBitmap((System.Windows.Media.Imaging.BitmapSource)(new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/Virtual Set Editor;component/Images/folder_iconPSD.png"))));
+         w.writeablebitmap = new System.Windows.Media.Imaging.WriteableBitmap(new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/Virtual Set Editor;component/Images/folder_iconPSD.png")));
          Newlist.Add(w);
 
          // The panorama entry is offered only when holosets are supported.
@@ -199,7 +199,7 @@ namespace VSE
             WriteableBitmapUriSource p = new WriteableBitmapUriSource();
             p.uri = new System.Uri("c:\\From Panorama....png");
 
-            p.writeablebitmap = new System.Windows.Media.Imaging.WriteableBitmap((System.Windows.Media.Imaging.BitmapSource)(new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/Virtual Set Editor;component/Images/folder_iconPano.png"))));
+            p.writeablebitmap = new System.Windows.Media.Imaging.WriteableBitmap(new System.Windows.Media.Imaging.BitmapImage(new System.Uri("pack://application:,,,/Virtual Set Editor;component/Images/folder_iconPano.png")));
             Newlist.Add(p);
          }
 
@@ -222,10 +222,10 @@ namespace VSE
          }
 
 
-         RecectProjectsListbox.ItemsSource = MRUlist;
+         RecentProjectsListbox.ItemsSource = MRUlist;
          // With nothing selected at the start, the first click on any item raises
          // SelectionChanged.
-         RecectProjectsListbox.SelectedIndex = -1;
+         RecentProjectsListbox.SelectedIndex = -1;
 
 
          NewProjectsListbox.ItemsSource = Newlist;
@@ -495,9 +495,9 @@ namespace VSE
                         NewProjectsListbox.SelectedIndex = -1;
                     }                
                 }           
-                else if (RecectProjectsListbox.IsMouseOver && RecectProjectsListbox.SelectedItem != null)
+                else if (RecentProjectsListbox.IsMouseOver && RecentProjectsListbox.SelectedItem != null)
                 {
-                    ListBoxItem recentItem = RecectProjectsListbox.ItemContainerGenerator.ContainerFromItem(RecectProjectsListbox.SelectedItem) as ListBoxItem;
+                    ListBoxItem recentItem = RecentProjectsListbox.ItemContainerGenerator.ContainerFromItem(RecentProjectsListbox.SelectedItem) as ListBoxItem;
                     if (recentItem != null && recentItem.IsMouseOver)
                     {
                         this.DialogResult = true;
@@ -505,7 +505,7 @@ namespace VSE
                     }
                     else
                     {
-                        RecectProjectsListbox.SelectedIndex = -1;
+                        RecentProjectsListbox.SelectedIndex = -1;
                     }
                 }
             }
@@ -752,8 +752,7 @@ namespace VSE
       {
          if (value != DependencyProperty.UnsetValue && value is Uri)
          {
-            string toReturn = Path.GetFileNameWithoutExtension((value as Uri).LocalPath);
-            return toReturn;
+            return Path.GetFileNameWithoutExtension((value as Uri).LocalPath);
          }
          return String.Empty;
       }
