@@ -117,20 +117,20 @@ namespace VSE
             tbpp.txtbx.Text = tblk.Text;
 
             // Create a Popup.  Set the Tag property to the popup so it can be referenced later. Set other Popup properties.
-            var popuptest = new System.Windows.Controls.Primitives.Popup();
-            tbpp.Tag = popuptest;
-            popuptest.PlacementTarget = theborder;
-            popuptest.Child = tbpp;
+            var popup = new System.Windows.Controls.Primitives.Popup();
+            tbpp.Tag = popup;
+            popup.PlacementTarget = theborder;
+            popup.Child = tbpp;
 
-            popuptest.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
-            popuptest.AllowsTransparency = true;
-            popuptest.PopupAnimation = System.Windows.Controls.Primitives.PopupAnimation.Scroll;
+            popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Center;
+            popup.AllowsTransparency = true;
+            popup.PopupAnimation = System.Windows.Controls.Primitives.PopupAnimation.Scroll;
             //So it doesn't remain open when you click on another window
-            popuptest.StaysOpen = false;
-            popuptest.IsOpen = true;
+            popup.StaysOpen = false;
+            popup.IsOpen = true;
 
             // Set an event handler for the closed event.
-            popuptest.Closed += (zender, ee) =>
+            popup.Closed += (zender, ee) =>
             {
                 // Escape held at close time cancels the rename, leaving Title unchanged.
                 if (Keyboard.IsKeyDown(Key.Escape))

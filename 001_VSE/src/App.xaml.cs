@@ -248,7 +248,6 @@ namespace VSE
 		{
 			KBDLLHOOKSTRUCT s = (KBDLLHOOKSTRUCT)
 			Marshal.PtrToStructure(lParam, typeof(KBDLLHOOKSTRUCT));
-			Marshal.PtrToStringAuto(wParam);
 			if (nCode >= 0)
 			{
 				if (wParam.ToInt32() == WM_KEYDOWN || wParam.ToInt32() == WM_SYSKEYDOWN)
@@ -289,7 +288,7 @@ namespace VSE
 
 		private bool enum_proc(IntPtr hWnd, System.IntPtr lParam)
 		{
-			ShowOwnedPopups(hWnd, lParam.ToInt32() == 0 ? true : false);
+			ShowOwnedPopups(hWnd, lParam.ToInt32() == 0);
 			return true;
 		}
 
@@ -336,8 +335,8 @@ namespace VSE
 			Version version = Assembly.GetExecutingAssembly().GetName().Version;
 			this.BuildDate = new DateTime(2000, 1, 1).AddDays(version.Build).AddSeconds(version.Revision*2);
 			string date_string;
-			string x = this.BuildDate.Year.ToString();
-			date_string = x.Substring(x.Length-2)
+			string year = this.BuildDate.Year.ToString();
+			date_string = year.Substring(year.Length-2)
 					+ String.Format("{0:d2}{1:d2}.{2:d2}", this.BuildDate.Month, this.BuildDate.Day, this.BuildDate.Hour);
 
 			Application.Current.Properties["build_number"] = date_string;
@@ -446,8 +445,8 @@ namespace VSE
 			if (!string.IsNullOrEmpty(m_PaletteName))
 			{
 				
-				ResourceDictionary x = Current.Resources.MergedDictionaries[0];
-				Current.Resources.MergedDictionaries.Remove(x);
+				ResourceDictionary defaultBrushes = Current.Resources.MergedDictionaries[0];
+				Current.Resources.MergedDictionaries.Remove(defaultBrushes);
 				Current.Resources.MergedDictionaries.Add(
 					Application.LoadComponent(
 					new System.Uri(

@@ -18,11 +18,9 @@ namespace VSE
         {
             if (value != null)
             {
-                System.Type valueType = value.GetType();
                 // Unboxing requires the value to be a boxed double; any other numeric type throws
                 // InvalidCastException.
-                double result = (double)value * 100.0;
-                return result;
+                return (double)value * 100.0;
             }
             return null;
         }

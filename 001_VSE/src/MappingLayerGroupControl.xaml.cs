@@ -84,7 +84,7 @@ namespace VSE
                 m_indent = value;
                 // Each indent level moves the panel 20 units right, so an Indent of 2 gives a left
                 // margin of 40.
-                this.TabMargin = TabMargin = new Thickness(20*FixedConvert.ToDouble( m_indent), 0,0,0 );
+                this.TabMargin = new Thickness(20*FixedConvert.ToDouble( m_indent), 0,0,0 );
             }
         }
 

@@ -82,13 +82,13 @@ namespace VSE
 
                 if (messageElement.Attribute("value") != null)
                 {
-                    double tempdub;
-                    if (double.TryParse(messageElement.Attribute("value").Value.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tempdub))
+                    double percent;
+                    if (double.TryParse(messageElement.Attribute("value").Value, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out percent))
                     {
 
                       m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                           new Action(() => {
-                                  m_dialog.Percent = tempdub;
+                                  m_dialog.Percent = percent;
                           }));
                     }
                 }
@@ -97,7 +97,7 @@ namespace VSE
                 {
                     m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                         new Action(() => {
-                                m_dialog.Title = messageElement.Attribute("title").Value.ToString();
+                                m_dialog.Title = messageElement.Attribute("title").Value;
                         }));
                 }
 
@@ -105,7 +105,7 @@ namespace VSE
                 {
                     m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                         new Action(() => {
-                                m_dialog.Message = messageElement.Attribute("message").Value.ToString();
+                                m_dialog.Message = messageElement.Attribute("message").Value;
                         }));
                 }
 
@@ -113,7 +113,7 @@ namespace VSE
                 {
                     bool tempbool;
     
-                    if (Boolean.TryParse(messageElement.Attribute("hasprogress").Value.ToString(), out tempbool))
+                    if (Boolean.TryParse(messageElement.Attribute("hasprogress").Value, out tempbool))
                     {
                         m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>
@@ -127,7 +127,7 @@ namespace VSE
                 {
                     bool tempbool;
 
-                    if (Boolean.TryParse(messageElement.Attribute("hascancel").Value.ToString(), out tempbool))
+                    if (Boolean.TryParse(messageElement.Attribute("hascancel").Value, out tempbool))
                     {
                         m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>
@@ -142,7 +142,7 @@ namespace VSE
                 {
                     bool tempbool;
 
-                    if (Boolean.TryParse(messageElement.Attribute("show").Value.ToString(), out tempbool))
+                    if (Boolean.TryParse(messageElement.Attribute("show").Value, out tempbool))
                     {
                         m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>
@@ -176,7 +176,7 @@ namespace VSE
                 {
                     bool tempbool;
 
-                    if (Boolean.TryParse(messageElement.Attribute("exit").Value.ToString(), out tempbool))
+                    if (Boolean.TryParse(messageElement.Attribute("exit").Value, out tempbool))
                     {
                         m_dialog.Dispatcher.Invoke(DispatcherPriority.Normal,
                             new Action(() =>

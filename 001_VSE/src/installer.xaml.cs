@@ -536,7 +536,7 @@ namespace VSE
 
             if (item.Name == "IconDefaultItem")
             {
-                InstallerIcon = "None"; ;
+                InstallerIcon = "None";
                 IconFileMenu.Header = InstallerIcon;
                 InstallerDefaultIcon = true;
                 return;
@@ -832,18 +832,18 @@ namespace VSE
             // name character is rejected before any file work starts.
             if (InstallerCompanyName.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0)
             {
-                OKDialog test = new OKDialog();
-                test.Dialog_Title.Content = LocalizedString.GetStringResource("InvalidCharacters");
-                test.Dialog_Message.Text = LocalizedString.GetStringResource("CompanyNameMustBeAValidFilenamePeriod");
-                test.Owner = this;
-                test.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                OKDialog dialog = new OKDialog();
+                dialog.Dialog_Title.Content = LocalizedString.GetStringResource("InvalidCharacters");
+                dialog.Dialog_Message.Text = LocalizedString.GetStringResource("CompanyNameMustBeAValidFilenamePeriod");
+                dialog.Owner = this;
+                dialog.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                 DisplayMode displayMode = DisplayManager.PrimaryDisplay.CurrentDisplayMode;
                 // The message dialog is centred on the primary display by hand. Its left edge is
                 // the display's middle minus half the dialog width, so on a 1920-wide display at
                 // Left 0 a 400-wide dialog gets Left 760.
-                test.Left = displayMode.Left + displayMode.Width / 2 - test.Width / 2;
-                test.Top = displayMode.Top + displayMode.Height / 2 - test.Height / 2;
-                test.ShowDialog();
+                dialog.Left = displayMode.Left + displayMode.Width / 2 - dialog.Width / 2;
+                dialog.Top = displayMode.Top + displayMode.Height / 2 - dialog.Height / 2;
+                dialog.ShowDialog();
                 return;
             }
             // A new GUID under the temp path gives each Create its own working folder. GetTempPath
@@ -888,15 +888,15 @@ namespace VSE
                 // moved or deleted since it was chosen.
                 if (!File.Exists(InstallerEULA))
                 {
-                    OKDialog test = new OKDialog();
-                    test.Dialog_Title.Content = LocalizedString.GetStringResource("MissingLicenseFilePeriod");
-                    test.Dialog_Message.Text = LocalizedString.GetStringResource("LicenseFileNotFoundPeriod");
-                    test.Owner = this;
-                    test.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                    OKDialog dialog = new OKDialog();
+                    dialog.Dialog_Title.Content = LocalizedString.GetStringResource("MissingLicenseFilePeriod");
+                    dialog.Dialog_Message.Text = LocalizedString.GetStringResource("LicenseFileNotFoundPeriod");
+                    dialog.Owner = this;
+                    dialog.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                     DisplayMode displayMode = DisplayManager.PrimaryDisplay.CurrentDisplayMode;
-                    test.Left = displayMode.Left + displayMode.Width / 2 - test.Width / 2;
-                    test.Top = displayMode.Top + displayMode.Height / 2 - test.Height / 2;
-                    test.ShowDialog();
+                    dialog.Left = displayMode.Left + displayMode.Width / 2 - dialog.Width / 2;
+                    dialog.Top = displayMode.Top + displayMode.Height / 2 - dialog.Height / 2;
+                    dialog.ShowDialog();
                     return;
                 }
                 try
@@ -916,15 +916,15 @@ namespace VSE
                 safereadmename = Path.GetFileName(InstallerReadMe);
                 if (!File.Exists(InstallerReadMe))
                 {
-                    OKDialog test = new OKDialog();
-                    test.Dialog_Title.Content = LocalizedString.GetStringResource("MissingReadmeFilePeriod");
-                    test.Dialog_Message.Text = LocalizedString.GetStringResource("ReadMeFileNotFoundPeriod");
-                    test.Owner = this;
-                    test.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                    OKDialog dialog = new OKDialog();
+                    dialog.Dialog_Title.Content = LocalizedString.GetStringResource("MissingReadmeFilePeriod");
+                    dialog.Dialog_Message.Text = LocalizedString.GetStringResource("ReadMeFileNotFoundPeriod");
+                    dialog.Owner = this;
+                    dialog.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                     DisplayMode displayMode = DisplayManager.PrimaryDisplay.CurrentDisplayMode;
-                    test.Left = displayMode.Left + displayMode.Width / 2 - test.Width / 2;
-                    test.Top = displayMode.Top + displayMode.Height / 2 - test.Height / 2;
-                    test.ShowDialog();
+                    dialog.Left = displayMode.Left + displayMode.Width / 2 - dialog.Width / 2;
+                    dialog.Top = displayMode.Top + displayMode.Height / 2 - dialog.Height / 2;
+                    dialog.ShowDialog();
                     return;
                 }
                 try
@@ -940,15 +940,15 @@ namespace VSE
             {
                 if (!File.Exists(InstallerIcon))
                 {
-                    OKDialog test = new OKDialog();
-                    test.Dialog_Title.Content = LocalizedString.GetStringResource("MissingIconFilePeriod");
-                    test.Dialog_Message.Text = LocalizedString.GetStringResource("IconFileNotFoundPeriod");
-                    test.Owner = this;
-                    test.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                    OKDialog dialog = new OKDialog();
+                    dialog.Dialog_Title.Content = LocalizedString.GetStringResource("MissingIconFilePeriod");
+                    dialog.Dialog_Message.Text = LocalizedString.GetStringResource("IconFileNotFoundPeriod");
+                    dialog.Owner = this;
+                    dialog.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                     DisplayMode displayMode = DisplayManager.PrimaryDisplay.CurrentDisplayMode;
-                    test.Left = displayMode.Left + displayMode.Width / 2 - test.Width / 2;
-                    test.Top = displayMode.Top + displayMode.Height / 2 - test.Height / 2;
-                    test.ShowDialog();
+                    dialog.Left = displayMode.Left + displayMode.Width / 2 - dialog.Width / 2;
+                    dialog.Top = displayMode.Top + displayMode.Height / 2 - dialog.Height / 2;
+                    dialog.ShowDialog();
                     return;
                 }
                 try
@@ -966,15 +966,15 @@ namespace VSE
             {
                 if (!File.Exists(InstallerBackground))
                 {
-                    OKDialog test = new OKDialog();
-                    test.Dialog_Title.Content = LocalizedString.GetStringResource("MissingBackgroundFilePeriod");
-                    test.Dialog_Message.Text = LocalizedString.GetStringResource("BackgroundFileNotFoundPeriod");
-                    test.Owner = this;
-                    test.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
+                    OKDialog dialog = new OKDialog();
+                    dialog.Dialog_Title.Content = LocalizedString.GetStringResource("MissingBackgroundFilePeriod");
+                    dialog.Dialog_Message.Text = LocalizedString.GetStringResource("BackgroundFileNotFoundPeriod");
+                    dialog.Owner = this;
+                    dialog.WindowStartupLocation = System.Windows.WindowStartupLocation.Manual;
                     DisplayMode displayMode = DisplayManager.PrimaryDisplay.CurrentDisplayMode;
-                    test.Left = displayMode.Left + displayMode.Width / 2 - test.Width / 2;
-                    test.Top = displayMode.Top + displayMode.Height / 2 - test.Height / 2;
-                    test.ShowDialog();
+                    dialog.Left = displayMode.Left + displayMode.Width / 2 - dialog.Width / 2;
+                    dialog.Top = displayMode.Top + displayMode.Height / 2 - dialog.Height / 2;
+                    dialog.ShowDialog();
                     return;
                 }
                 try
