@@ -775,11 +775,11 @@ namespace VSE
 		/// </summary>
 		private void RecentMenu_Click(object sender, RoutedEventArgs e)
 		{
-			var convertmenu = e.OriginalSource as MenuItem;
+			var clickedItem = e.OriginalSource as MenuItem;
 
-			if (convertmenu != null && convertmenu.Header != null)
+			if (clickedItem != null && clickedItem.Header != null)
 			{
-				var mediaPath = convertmenu.Tag as string;
+				var mediaPath = clickedItem.Tag as string;
 				if (mediaPath == null) return;
 				// Both the generated item and the parent Recent item route Click to this handler.
 				// Marking the event handled keeps the bubbling event from running it a second
@@ -807,11 +807,11 @@ namespace VSE
 		/// </summary>
 		private void FrameRecentMenu_Click(object sender, RoutedEventArgs e)
 		{
-			var convertmenu = e.OriginalSource as MenuItem;
+			var clickedItem = e.OriginalSource as MenuItem;
 
-			if (convertmenu != null && convertmenu.Header != null)
+			if (clickedItem != null && clickedItem.Header != null)
 			{
-				var mediaPath = convertmenu.Tag as string;
+				var mediaPath = clickedItem.Tag as string;
 				if (mediaPath == null) return;
 				e.Handled = true;
 
@@ -833,11 +833,11 @@ namespace VSE
 		/// </summary>
 		private void BackRecentMenu_Click(object sender, RoutedEventArgs e)
 		{
-			var convertmenu = e.OriginalSource as MenuItem;
+			var clickedItem = e.OriginalSource as MenuItem;
 
-			if (convertmenu != null && convertmenu.Header != null)
+			if (clickedItem != null && clickedItem.Header != null)
 			{
-				var mediaPath = convertmenu.Tag as string;
+				var mediaPath = clickedItem.Tag as string;
 				if (mediaPath == null) return;
 
 
@@ -922,43 +922,41 @@ namespace VSE
 		/// </summary>
 		private void RecentMenu_SubmenuOpened(object sender, RoutedEventArgs e)
 		{
-			var testmenu = sender as MenuItem;
-			if (testmenu != null)
+			var menu = sender as MenuItem;
+			if (menu != null)
 			{
 
 
 
 				// Clearing first drops the XAML placeholder item and any items from the last time
 				// the menu was opened.
-				testmenu.Items.Clear();
+				menu.Items.Clear();
 
 				if (this.MRUimages.Count < 1)
 				{
-					var tempmenuitem = new MenuItem();
-					tempmenuitem.Header = Framework.UI.Localization.LocalizedString.GetStringResource("NoRecentItems");
-					tempmenuitem.IsEnabled = false;
-					testmenu.Items.Add(tempmenuitem);
+					var placeholder = new MenuItem();
+					placeholder.Header = Framework.UI.Localization.LocalizedString.GetStringResource("NoRecentItems");
+					placeholder.IsEnabled = false;
+					menu.Items.Add(placeholder);
 				}
 				else
 				{
 					foreach (var path in this.MRUimages)
 					{
-						var tempitem = path;
-
 						var currentmenuitem = new MenuItem();
 						var tb = new TextBlock();
-						tb.Text = Path.GetFileName(tempitem);
+						tb.Text = Path.GetFileName(path);
 
 
 
 						currentmenuitem.Header = tb;
-						currentmenuitem.Tag = tempitem;
+						currentmenuitem.Tag = path;
 
-						if (testmenu.Name == "FrameRecentMenu")
+						if (menu.Name == "FrameRecentMenu")
 						{
 							currentmenuitem.Click += FrameRecentMenu_Click;
 						}
-						else if (testmenu.Name == "BackRecentMenu")
+						else if (menu.Name == "BackRecentMenu")
 						{
 							currentmenuitem.Click += BackRecentMenu_Click;
 						}
@@ -967,7 +965,7 @@ namespace VSE
 							currentmenuitem.Click += RecentMenu_Click;
 						}
 
-						testmenu.Items.Add(currentmenuitem);
+						menu.Items.Add(currentmenuitem);
 					}
 				}
 
