@@ -49,7 +49,7 @@ namespace VSE.Tests
         public void TheProgramsDefaultConfigurationGivesTheExportFolder()
         {
             // As MainWindow.ParseCmdArgs does with the embedded script when no product XML is given.
-            string config = File.ReadAllText(Path.Combine(Repo.Root, "001_VSE", "Resources", "main_script_debug.xml"));
+            string config = File.ReadAllText(Path.Combine(Repo.Root, "VSE", "Resources", "main_script_debug.xml"));
             config = config.Replace("%TCHD%", @"C:\Program Files\VSE");
 
             new ConfigParser("VSE2").Parse(XElement.Parse(config));

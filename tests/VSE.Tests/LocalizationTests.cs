@@ -20,14 +20,14 @@ namespace VSE.Tests
         [Fact]
         public void EveryKeyTheProgramAsksForHasItsText()
         {
-            var keys = Directory.GetFiles(Path.Combine(Repo.Root, "001_VSE", "src"), "*.cs")
+            var keys = Directory.GetFiles(Path.Combine(Repo.Root, "VSE", "src"), "*.cs")
                 .SelectMany(file => Regex.Matches(File.ReadAllText(file), "GetStringResource\\((?:isSelroto\\s*\\?\\s*)?\"(\\w+)\"(?:\\s*:\\s*\"(\\w+)\")?")
                     .SelectMany(match => new[] { match.Groups[1].Value, match.Groups[2].Value }))
                 .Where(key => key.Length > 0)
                 .Distinct()
                 .ToList();
 
-            var table = XElement.Load(Path.Combine(Repo.Root, "005_FrameworkUILocalization", "src", "Strings.xml"))
+            var table = XElement.Load(Path.Combine(Repo.Root, "Framework.UI.Localization", "src", "Strings.xml"))
                 .Elements("string").Select(entry => (string)entry.Attribute("key"));
 
             Assert.Contains("UntilRegisteredCommaExportWillBeDisabledPeriod", keys);
