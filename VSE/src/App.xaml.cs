@@ -408,7 +408,7 @@ namespace VSE
 			if (product_definition != null)
 			{
 				XElement product_element = product_definition;
-				if (string.Compare(product_definition.Name.LocalName.ToString(), "products") == 0)
+				if (string.Compare(product_definition.Name.LocalName, "products") == 0)
 				{
 					product_element = product_definition.Element("product");
 				}

@@ -695,7 +695,7 @@ namespace VSE
           XElement productElement = TheXElement;
           // The config may be wrapped in a <products> root. The first <product> child is then
           // used.
-          if (string.Compare(TheXElement.Name.LocalName.ToString(), "products") == 0)
+          if (string.Compare(TheXElement.Name.LocalName, "products") == 0)
           {
             productElement = TheXElement.Element("product");
           }

@@ -384,7 +384,7 @@ namespace VSE
            }
        }
 
-       private void RecectProjectsListbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+       private void RecentProjectsListbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
        {
            ListBox l = sender as ListBox;
            if (l == null) return;
