@@ -184,8 +184,8 @@ namespace VSE
                 
                 ComboSourceSelected.Header = targetlayer.ProxyName;
 
-                Binding mybind = new Binding("Keyable") { Source = targetlayer, NotifyOnSourceUpdated = true, NotifyOnTargetUpdated = true };
-                KeyableCheckBox.SetBinding(CheckBox.IsCheckedProperty, mybind);
+                Binding keyBinding = new Binding("Keyable") { Source = targetlayer, NotifyOnSourceUpdated = true, NotifyOnTargetUpdated = true };
+                KeyableCheckBox.SetBinding(CheckBox.IsCheckedProperty, keyBinding);
                 KeyableCheckBox.Checked -= new RoutedEventHandler(this.KeyableChanged);
                 KeyableCheckBox.Unchecked -= new RoutedEventHandler(this.KeyableChanged);
                 KeyableCheckBox.Checked += new RoutedEventHandler(this.KeyableChanged);
@@ -211,12 +211,12 @@ namespace VSE
                 defAlpha = MyLayer.Alpha * 100;
                 defShadowOpacity = MyLayer.ShadowOpacity * 100;
 
-                Binding mybind1 = new Binding("PositionX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                PosXSlider.SetBinding(TextSlider.ValueProperty, mybind1);
+                Binding posXBinding = new Binding("PositionX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                PosXSlider.SetBinding(TextSlider.ValueProperty, posXBinding);
                 PosXSlider.ChangeDefault(defPosX);
 
-                Binding mybind1a = new Binding("PositionY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                PosYSlider.SetBinding(TextSlider.ValueProperty, mybind1a);
+                Binding posYBinding = new Binding("PositionY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                PosYSlider.SetBinding(TextSlider.ValueProperty, posYBinding);
                 PosYSlider.ChangeDefault(defPosY);
 
                 Position_Spinner.ChangeDefault(defPosX, Components.UI.Controls.QuadSpinner.XValueProperty);
@@ -239,12 +239,12 @@ namespace VSE
 				// zero just before so this cannot divide by zero.
 				sizeratio = targetlayer.SizeX / targetlayer.SizeY;
                     
-                Binding mybind2 = new Binding("SizeX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                SizeXSlider.SetBinding(TextSlider.ValueProperty, mybind2);
+                Binding sizeXBinding = new Binding("SizeX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                SizeXSlider.SetBinding(TextSlider.ValueProperty, sizeXBinding);
                 SizeXSlider.ChangeDefault(defSizeX);
 
-                Binding mybind3 = new Binding("SizeY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                SizeYSlider.SetBinding(TextSlider.ValueProperty, mybind3);
+                Binding sizeYBinding = new Binding("SizeY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                SizeYSlider.SetBinding(TextSlider.ValueProperty, sizeYBinding);
                 SizeYSlider.ChangeDefault(defSizeY);
 
                 Size_Spinner.ChangeDefault(defSizeX, Components.UI.Controls.QuadSpinner.XValueProperty);
@@ -252,55 +252,55 @@ namespace VSE
 
                 defLockAspect = targetlayer.LockAspect;
                 
-                Binding mybind4 = new Binding("LockAspect") { Source = targetlayer, NotifyOnSourceUpdated = true, NotifyOnTargetUpdated = true };
-                Lock_Scale.SetBinding(ToggleButton.IsCheckedProperty, mybind4);
+                Binding lockAspectBinding = new Binding("LockAspect") { Source = targetlayer, NotifyOnSourceUpdated = true, NotifyOnTargetUpdated = true };
+                Lock_Scale.SetBinding(ToggleButton.IsCheckedProperty, lockAspectBinding);
 
                 // Size events are turned back on only after the lock binding exists, so later
                 // edits follow the loaded lock state.
                 updateson = true;
 
 
-                Binding mybind5 = new Binding("RotationZ") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                RotZSlider.SetBinding(TextSlider.ValueProperty, mybind5);
+                Binding rotZBinding = new Binding("RotationZ") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                RotZSlider.SetBinding(TextSlider.ValueProperty, rotZBinding);
                 RotZSlider.ChangeDefault(defRotZ);
 
-                Binding mybind6 = new Binding("RotationX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                RotXSlider.SetBinding(TextSlider.ValueProperty, mybind6);
+                Binding rotXBinding = new Binding("RotationX") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                RotXSlider.SetBinding(TextSlider.ValueProperty, rotXBinding);
                 RotXSlider.ChangeDefault(defRotX);
 
-                Binding mybind7 = new Binding("RotationY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                RotYSlider.SetBinding(TextSlider.ValueProperty, mybind7);
+                Binding rotYBinding = new Binding("RotationY") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                RotYSlider.SetBinding(TextSlider.ValueProperty, rotYBinding);
                 RotYSlider.ChangeDefault(defRotY);
 
                 Rotation_Spinner.ChangeDefault(defRotX, Components.UI.Controls.QuadSpinner.XValueProperty);
                 Rotation_Spinner.ChangeDefault(defRotY, Components.UI.Controls.QuadSpinner.YValueProperty);
                 Rotation_Spinner.ChangeDefault(defRotZ, Components.UI.Controls.QuadSpinner.ZValueProperty);
 
-                Binding mybind8 = new Binding("Alpha") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                AlphaSlider.SetBinding(TextSlider.ValueProperty, mybind8);
+                Binding alphaBinding = new Binding("Alpha") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                AlphaSlider.SetBinding(TextSlider.ValueProperty, alphaBinding);
                 AlphaSlider.ChangeDefault(defAlpha);
 
-                Binding mybind9 = new Binding("Contrast") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                ContrastSlider.SetBinding(TextSlider.ValueProperty, mybind9);
+                Binding contrastBinding = new Binding("Contrast") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                ContrastSlider.SetBinding(TextSlider.ValueProperty, contrastBinding);
                 ContrastSlider.ChangeDefault(defContrast);
 
-                Binding mybind10 = new Binding("Hue") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                HueSlider.SetBinding(TextSlider.ValueProperty, mybind10);
+                Binding hueBinding = new Binding("Hue") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                HueSlider.SetBinding(TextSlider.ValueProperty, hueBinding);
                 HueSlider.ChangeDefault(defHue);
 
-                Binding mybind11 = new Binding("Brightness") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                BrightnessSlider.SetBinding(TextSlider.ValueProperty, mybind11);
+                Binding brightnessBinding = new Binding("Brightness") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                BrightnessSlider.SetBinding(TextSlider.ValueProperty, brightnessBinding);
                 BrightnessSlider.ChangeDefault(defBrightness);
 
-                Binding mybind12 = new Binding("Saturation") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                SaturationSlider.SetBinding(TextSlider.ValueProperty, mybind12);
+                Binding saturationBinding = new Binding("Saturation") { Converter = new FloatToPercentageConverter(), Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                SaturationSlider.SetBinding(TextSlider.ValueProperty, saturationBinding);
                 SaturationSlider.ChangeDefault(defSaturation);
 
-                Binding mybind13 = new Binding("ShadowEnabled") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
-                ShadowEnabledButton.SetBinding(CheckBox.IsCheckedProperty, mybind13);
+                Binding shadowEnabledBinding = new Binding("ShadowEnabled") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true };
+                ShadowEnabledButton.SetBinding(CheckBox.IsCheckedProperty, shadowEnabledBinding);
 
-                Binding mybind14 = new Binding("ShadowOpacity") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
-                ShadowOpacitySlider.SetBinding(TextSlider.ValueProperty, mybind14);
+                Binding shadowOpacityBinding = new Binding("ShadowOpacity") { Source = targetlayer, Mode = System.Windows.Data.BindingMode.TwoWay, NotifyOnTargetUpdated = true, NotifyOnSourceUpdated = true, Converter = new FloatToPercentageConverter() };
+                ShadowOpacitySlider.SetBinding(TextSlider.ValueProperty, shadowOpacityBinding);
                 ShadowOpacitySlider.ChangeDefault(defShadowOpacity);
 
                                  
